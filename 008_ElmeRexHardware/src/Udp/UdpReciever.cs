@@ -1,0 +1,167 @@
+using System;
+using System.Text;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Collections.Generic;
+using System.Linq;
+using System.Collections.Concurrent;
+
+namespace ElmeRex.Hardware.Udp
+{
+    public class UdpResponse
+    {
+        public UdpResponse()
+        {
+        }
+
+        public UdpResponse(UdpResponse response)
+        {
+            Ip = response.Ip;
+            Message = response.Message;
+        }
+
+        public UdpResponse(string ip, string message)
+        {
+            Ip = ip;
+            Message = message;
+        }
+
+        public string Ip { get; set; }
+
+        public string Message { get; set; }
+    }
+
+    /// <summary>
+    /// Single listener on a local UDP port. Replies go either to per-IP waiters or, in buffering
+    /// mode, to a list.
+    /// </summary>
+    class UdpReciever
+    {                
+        UdpClient _udpClient;
+        readonly CancellationTokenSource _cancellationTokenSource;
+        readonly ConcurrentDictionary<string, ResponseAwaiter> _reponseAwaiters;
+        bool _isBufferingMode;
+        readonly IList<UdpResponse> _responsesBuffer;
+
+        public UdpReciever(int port)
+        {
+            _cancellationTokenSource = new CancellationTokenSource();
+            _udpClient = new UdpClient(port);
+            _reponseAwaiters = new ConcurrentDictionary<string, ResponseAwaiter>();
+            _responsesBuffer = new List<UdpResponse>();
+            RunListening();
+        }
+
+        public async Task<UdpResponse> WaitResponse(string ip, int ms)
+        {
+            // At most one waiter per IP. A second caller with the same IP shares it.
+            var responseAwaiter = _reponseAwaiters.GetOrAdd(ip, new ResponseAwaiter());
+            // Returns after ms even when no reply came; no exception is raised on timeout.
+            await Task.WhenAny(Task.Delay(ms), responseAwaiter.Awaiter);
+
+            if (responseAwaiter.Awaiter.IsCompleted)
+            {
+                // The entry is removed only on completion, so after a timeout the uncompleted
+                // waiter stays and takes the next reply from that IP.
+                _reponseAwaiters.TryRemove(ip, out _);
+                lock (responseAwaiter)
+                {
+                    return new UdpResponse
+                    {
+                        Ip = ip,
+                        Message = responseAwaiter.Message
+                    };
+                }
+            }
+
+            return new UdpResponse
+            {
+                Ip = ip
+            };
+        }
+
+        public void StartBuffering()
+        {
+            // The buffer is a plain List filled from the listener thread; no lock guards these
+            // calls.
+            _responsesBuffer.Clear();
+            _isBufferingMode = true;
+        }
+
+        public IEnumerable<UdpResponse> StopBuffering()
+        {
+            _isBufferingMode = false;
+
+            // Copies each entry so callers do not share instances with the live buffer.
+            return _responsesBuffer.Select(item => new UdpResponse(item)).ToList();
+        }
+
+        Task RunListening()
+        {
+            var ct = _cancellationTokenSource.Token;
+            ct.Register(() => _udpClient.Close());
+
+            return Task.Run(async () =>
+            {
+                while (true)
+                {
+                    if (ct.IsCancellationRequested)
+                        break;
+
+                    // No token is passed, so cancelling closes the socket and ReceiveAsync then
+                    // faults instead of returning.
+                    var recieveResult = await _udpClient.ReceiveAsync();
+                    if (recieveResult.Buffer == null || recieveResult.Buffer.Length == 0)
+                        continue;
+
+                    // Trailing NUL padding is stripped; "\r\n" stays, which is why OK includes it.
+                    var message = Encoding.ASCII.GetString(recieveResult.Buffer).Trim('\0');
+                    if (_isBufferingMode)
+                        BufferMessage(recieveResult.RemoteEndPoint.Address.ToString(), message);
+                    else
+                        ReceiveMessage(recieveResult.RemoteEndPoint.Address.ToString(), message);
+                }
+
+            }, ct);
+        }
+
+        void ReceiveMessage(string ip, string message)
+        {
+            // Replies from IPs with no pending waiter are dropped.
+            if (_reponseAwaiters.TryGetValue(ip, out ResponseAwaiter responseAwaiter) && !responseAwaiter.Awaiter.IsCompleted)
+                lock (responseAwaiter)
+                {
+                    responseAwaiter.Message = message;
+                    // Running the no-op task marks the waiter complete. The IsCompleted check
+                    // keeps Start from being called twice.
+                    responseAwaiter.Awaiter.Start();
+                }
+        }
+
+        void BufferMessage(string ip, string message)
+        {
+            _responsesBuffer.Add(new UdpResponse(ip, message));
+        }
+    }
+
+    /// <summary>
+    /// An unstarted task used as a one-shot signal that completes when started.
+    /// </summary>
+    class ResponseAwaiter
+    {
+        public ResponseAwaiter()
+        {
+            Awaiter = new Task(() => { });
+        }
+
+        public ResponseAwaiter(Task awaiter)
+        {
+            Awaiter = awaiter;
+        }
+
+        public Task Awaiter { get; set; }
+
+        public string Message { get; set; }
+    }
+}
