@@ -92,4 +92,8 @@ namespace ElmeRex.States
     {
         void UpdateMode(int id, BSPCameraMode mode);
     }
+
+    public interface IPiranStateStore : IStateStore<PiranComplexStateModel>
+    {
+    }
 }

@@ -103,9 +103,8 @@ namespace ElmeRex.Context.Migrations
                     b.ToTable("PiranComplexState");
                 });
 
-            // Sites are never cascaded away: units reference them with Restrict, so a site with
-            // units cannot be deleted while they exist, which is why DateDeleted and IsActive
-            // carry a soft delete.
+            // Units reference sites with Cascade, so deleting a site row takes its units with it;
+            // DateDeleted and IsActive carry a soft delete that keeps both.
             modelBuilder.Entity("ElmeRex.Context.Models.SecureObjectModel", b =>
                 {
                     b.Property<int>("Id")
@@ -337,8 +336,8 @@ namespace ElmeRex.Context.Migrations
                     b.HasDiscriminator().HasValue(1);
                 });
 
-            // All foreign keys use Restrict, so parents with dependent rows must be cleaned up
-            // before deletion or the database rejects it.
+            // All foreign keys use Cascade, as in every migration, so deleting a parent row also
+            // deletes its dependent rows.
             modelBuilder.Entity("ElmeRex.Context.Models.BspComplexStateModel", b =>
                 {
                     // The navigation targets the Bsp subtype, yet the constraint still points at
@@ -347,7 +346,7 @@ namespace ElmeRex.Context.Migrations
                     b.HasOne("ElmeRex.Context.Models.BspVideoComplexModel", "Complex")
                         .WithMany()
                         .HasForeignKey("ComplexId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
                 });
 
@@ -356,7 +355,7 @@ namespace ElmeRex.Context.Migrations
                     b.HasOne("ElmeRex.Context.Models.PiranVideoComplexModel", "Complex")
                         .WithMany()
                         .HasForeignKey("ComplexId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
                 });
 
@@ -365,13 +364,13 @@ namespace ElmeRex.Context.Migrations
                     b.HasOne("ElmeRex.Context.Models.VideoComplexLogMessageModel", "Message")
                         .WithMany()
                         .HasForeignKey("MessageId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.HasOne("ElmeRex.Context.Models.VideoComplexModel", "VideoComplex")
                         .WithMany()
                         .HasForeignKey("VideoComplexId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
                 });
 
@@ -380,13 +379,13 @@ namespace ElmeRex.Context.Migrations
                     b.HasOne("ElmeRex.Context.Models.SecureObjectModel", "SecureObject")
                         .WithMany("VideoComplexes")
                         .HasForeignKey("SecureObjectId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.HasOne("ElmeRex.Context.Models.VideoComplexTypeModel", "VideoComplexType")
                         .WithMany()
                         .HasForeignKey("VideoComplexTypeId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
                 });
 #pragma warning restore 612, 618

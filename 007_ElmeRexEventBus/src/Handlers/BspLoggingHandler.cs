@@ -56,12 +56,12 @@ namespace ElmeRex.EventBus.Handlers
 
 			if (!prev.IsCameraPingSuccess &&
 				current.IsCameraPingSuccess) {
-				WriteLog(VideoComplexLogType.CameraPingSuccess, complexId);
+				WriteLog(VideoComplexLogType.CameraConnectionOn, complexId);
 			}
 
 			if (prev.IsCameraPingSuccess &&
 				!current.IsCameraPingSuccess) {
-				WriteLog(VideoComplexLogType.CameraPingFailed, complexId);
+				WriteLog(VideoComplexLogType.CameraConnectionOff, complexId);
 			}
 		}
 

@@ -95,15 +95,15 @@ namespace ElmeRex.EventBus.Handlers
 		public Task HandleEventAsync(PiranStatesUpdatedEvent @event) =>
 			BroadcastDataChangedClientEvent(new DataChangedClientEventArgs(
 				DataChangedAction.Update,
-				DataChangedEntityType.PiranState));
+				DataChangedEntityType.VideoComplexState));
 
 		/// <summary>
-		/// BSP state updates are reported under the same PiranState entity type as Piran updates,
-		/// so clients cannot tell the two apart from this message.
+		/// BSP state updates are reported under the same VideoComplexState entity type as Piran
+		/// updates, so clients cannot tell the two apart from this message.
 		/// </summary>
 		public Task HandleEventAsync(BspStatesUpdatedEvent @event) =>
 			BroadcastDataChangedClientEvent(new DataChangedClientEventArgs(
 				DataChangedAction.Update,
-				DataChangedEntityType.PiranState));
+				DataChangedEntityType.VideoComplexState));
 	}
 }

@@ -57,12 +57,12 @@ namespace ElmeRex.EventBus.Handlers
 
 			if (!prev.IsCameraPingSuccess &&
 				current.IsCameraPingSuccess) {
-				WriteLog(VideoComplexLogType.CameraPingSuccess, complexId);
+				WriteLog(VideoComplexLogType.CameraConnectionOn, complexId);
 			}
 
 			if (prev.IsCameraPingSuccess &&
 				!current.IsCameraPingSuccess) {
-				WriteLog(VideoComplexLogType.CameraPingFailed, complexId);
+				WriteLog(VideoComplexLogType.CameraConnectionOff, complexId);
 			}
 		}
 
@@ -74,10 +74,10 @@ namespace ElmeRex.EventBus.Handlers
 
 			if (!prev.IsControllerResponded &&
 				current.IsControllerResponded) {
-				WriteLog(VideoComplexLogType.ControllerConnected, complexId);
+				WriteLog(VideoComplexLogType.ControllerConnectionOn, complexId);
 			} else if (prev.IsControllerResponded &&
 					!current.IsControllerResponded) {
-					WriteLog(VideoComplexLogType.ControllerDisconnected, complexId);
+					WriteLog(VideoComplexLogType.ControllerConnectionOff, complexId);
 			}
 
 			// Power, heater and temperature flags are only compared while the controller responds,
@@ -88,36 +88,36 @@ namespace ElmeRex.EventBus.Handlers
 
 			if (!prev.IsPowerSuplySwitchOn &&
 				current.IsPowerSuplySwitchOn) {
-				WriteLog(VideoComplexLogType.PowerSuplySwitchTurnedOn, complexId);
+				WriteLog(VideoComplexLogType.PowerSupplyOn, complexId);
 			} else if (prev.IsPowerSuplySwitchOn &&
 					!current.IsPowerSuplySwitchOn) {
-					WriteLog(VideoComplexLogType.PowerSuplySwitchTurnedOff, complexId);
+					WriteLog(VideoComplexLogType.PowerSupplyOff, complexId);
 			}
 			
 			if (!prev.IsHeaterNormal &&
 				current.IsHeaterNormal) {
-				WriteLog(VideoComplexLogType.HeaterEnabledSuccessfully, complexId);
+				WriteLog(VideoComplexLogType.HeaterIsNormal, complexId);
 			} else if (prev.IsHeaterNormal &&
 					!current.IsHeaterNormal) {
-					WriteLog(VideoComplexLogType.HeaterEnabledUnsuccessfully, complexId);
+					WriteLog(VideoComplexLogType.HeaterIsNotNormal, complexId);
 			}
 			
 			// Each temperature flag logs when it turns on and when it turns off, separately for
 			// the high and low limits.
 			if (prev.IsTemperatureGreaterNormal &&
 				!current.IsTemperatureGreaterNormal) {
-				WriteLog(VideoComplexLogType.TemperatureStabilizingAbortedDueToHigh, complexId);
+				WriteLog(VideoComplexLogType.TemperatureDroppedToNormal, complexId);
 			} else if (!prev.IsTemperatureGreaterNormal &&
 					current.IsTemperatureGreaterNormal) {
-					WriteLog(VideoComplexLogType.TemperatureStabilizingEnabledDueToHigh, complexId);
+					WriteLog(VideoComplexLogType.TemperatureRoseAboveNormal, complexId);
 			}
 			
 			if (prev.IsTemperatureLessNormal &&
 				!current.IsTemperatureLessNormal) {
-				WriteLog(VideoComplexLogType.TemperatureStabilizingAbortedDueToLow, complexId);
+				WriteLog(VideoComplexLogType.TemperatureRoseToNormal, complexId);
 			} else if (!prev.IsTemperatureLessNormal &&
 					current.IsTemperatureLessNormal) {
-					WriteLog(VideoComplexLogType.TemperatureStabilizingEnabledDueToLow, complexId);
+					WriteLog(VideoComplexLogType.TemperatureDroppedBellowNormal, complexId);
 			}
 		}
 		

@@ -29,7 +29,7 @@ namespace ElmeRex.Web.API.Controllers
                 .VideoComplexLogs
                 .AsNoTracking()
                 .Where(item => item.DateTime >= startDate && item.DateTime <= endDate)
-                .Where(item => item.LogType == VideoComplexLogType.VideoComplexConnectionLoss)
+                .Where(item => item.MessageId == (int)VideoComplexLogType.CameraConnectionOff)
                 .Where(item => item.VideoComplex.SecureObject.IsActive)
                 .Where(item => item.VideoComplex.IsActive)
                 .Where(item => secureObjectId == null || item.VideoComplex.SecureObjectId == secureObjectId)
@@ -59,9 +59,9 @@ namespace ElmeRex.Web.API.Controllers
                 .VideoComplexLogs
                 .AsNoTracking()
                 .Where(item => item.DateTime >= startDate && item.DateTime <= endDate)
-                .Where(item => item.LogType == VideoComplexLogType.VideoComplexPowerLoss ||
-                               item.LogType == VideoComplexLogType.VideoComplexOverheating ||
-                               item.LogType == VideoComplexLogType.VideoComplexUndercooling)
+                .Where(item => item.MessageId == (int)VideoComplexLogType.PowerSupplyOff ||
+                               item.MessageId == (int)VideoComplexLogType.TemperatureRoseAboveNormal ||
+                               item.MessageId == (int)VideoComplexLogType.TemperatureDroppedBellowNormal)
                 .Where(item => item.VideoComplex.SecureObject.IsActive)
                 .Where(item => item.VideoComplex.IsActive)
                 .Where(item => secureObjectId == null || item.VideoComplex.SecureObjectId == secureObjectId)
@@ -74,9 +74,9 @@ namespace ElmeRex.Web.API.Controllers
                 .Select(group => new ProblemCountOutputModel
                 {
                     Date = group.Key,
-                    OverheatingCount = group.Where(item => item.LogType == VideoComplexLogType.VideoComplexOverheating).Count(),
-                    UndercoolingCount = group.Where(item => item.LogType == VideoComplexLogType.VideoComplexUndercooling).Count(),
-                    PowerLossCount = group.Where(item => item.LogType == VideoComplexLogType.VideoComplexPowerLoss).Count()
+                    OverheatingCount = group.Where(item => item.LogType == VideoComplexLogType.TemperatureRoseAboveNormal).Count(),
+                    UndercoolingCount = group.Where(item => item.LogType == VideoComplexLogType.TemperatureDroppedBellowNormal).Count(),
+                    PowerLossCount = group.Where(item => item.LogType == VideoComplexLogType.PowerSupplyOff).Count()
                 });
 
             return Ok(result);
@@ -92,7 +92,7 @@ namespace ElmeRex.Web.API.Controllers
                 .VideoComplexLogs
                 .AsNoTracking()
                 .Where(item => item.DateTime >= startDate && item.DateTime <= endDate)
-                .Where(item => item.LogType == VideoComplexLogType.VideoComplexConnectionLoss)
+                .Where(item => item.MessageId == (int)VideoComplexLogType.CameraConnectionOff)
                 .Where(item => item.VideoComplex.SecureObject.IsActive)
                 .Where(item => item.VideoComplex.IsActive)
                 .Where(item => secureObjectId == null || item.VideoComplex.SecureObjectId == secureObjectId)

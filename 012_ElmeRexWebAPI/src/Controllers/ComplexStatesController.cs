@@ -1,5 +1,4 @@
 using AutoMapper;
-using JKang.EventBus.Abstractions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -7,7 +6,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ElmeRex.Context;
 using ElmeRex.Context.Models;
-using ElmeRex.Server.Utils.EventArguments;
 using ElmeRex.States;
 using ElmeRex.Web.API.Output.Models;
 using System;

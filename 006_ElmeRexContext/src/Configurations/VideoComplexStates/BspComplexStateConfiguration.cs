@@ -13,8 +13,8 @@ namespace ElmeRex.Context.Configurations.VideoComplexStates
             // RequestId first, ComplexId second: one row per unit for each polling request.
             builder.HasKey(item => new { item.RequestId, item.ComplexId });
 
-            // No delete behaviour is set here; the required relationship ends up Restrict in the
-            // snapshot.
+            // No delete behaviour is set here; the required relationship gets EF's default,
+            // Cascade.
             builder.HasOne(item => item.Complex)
                 .WithMany()
                 .HasForeignKey(item => item.ComplexId);

@@ -139,7 +139,10 @@ namespace ElmeRex.Server
                         opts.ListenAnyIP(port);
                     });
                 })
-                .ConfigureServices(services => services.AddBackgroundServices())
+                .ConfigureServices(services => services
+                    .AddBackgroundServices()
+                    .AddSingleton(_appExternalConfig)
+                    .AddSingleton(_hostExternalConfig))
                 .ConfigureLogging((hostingContext, builder) =>
                 {
                     builder.AddNLog($"nlog.{hostingContext.HostingEnvironment.EnvironmentName}.config");

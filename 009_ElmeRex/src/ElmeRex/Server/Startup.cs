@@ -2,6 +2,7 @@ using System.Net.Cache;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using AspNet.Helpers;
+using DotNet.Helpers;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Cors.Infrastructure;
@@ -18,6 +19,9 @@ using ElmeRex.Configuration;
 using ElmeRex.Context;
 using ElmeRex.EventBus;
 using ElmeRex.Hardware;
+using ElmeRex.Server.Utils;
+using ElmeRex.States;
+using ElmeRex.Web.API;
 
 namespace ElmeRex.Server
 {
@@ -29,6 +33,32 @@ namespace ElmeRex.Server
         }
 
         private IConfiguration Configuration { get; set; }
+
+        // This method gets called by the runtime. Use this method to add services to the container.
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddTypedConfiguration(Configuration);
+            services.AddAuthenticationAndAuthorization(Configuration);
+            services.AddDbContext<ElmeRexContext>(ConfigureDbContext);
+            services.AddControllers().AddApplicationPart(typeof(WebApiAssemblyMarker).Assembly);
+            services.AddSignalR();
+            services.AddInMemoryEventBusAndHandlers(typeof(EventBusAssemblyMarker).Assembly);
+            services.AddAutomapper(typeof(WebApiAssemblyMarker).Assembly);
+
+            // The current states must outlive a request, so the stores are shared by the whole host.
+            services.AddSingleton<IPiranStateStore, PiranStateStore>();
+            services.AddSingleton<IBspStateStore, BspStateStore>();
+
+            services.AddTransient<IBspComplexDriver, BspComplexDriver>();
+            services.AddTransient<IBspComplexStateDriver, BspComplexStateDriver>();
+            services.AddTransient<IPiranComplexDriver, PiranComplexDriver>();
+            services.AddTransient<IPiranComplexStateDriver, PiranComplexStateDriver>();
+            services.AddTransient<IPingStateDriver, PingStateDriver>();
+
+            services.AddTransient<AuthService>();
+            services.AddTransient<Md5HashHelper>();
+            services.AddTransient<ServerRestartSender>();
+        }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env)

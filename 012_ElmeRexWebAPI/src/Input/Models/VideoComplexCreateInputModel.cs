@@ -37,7 +37,7 @@ namespace ElmeRex.Web.API.Input.Models
         {
             var errors = new List<ValidationResult>();
 
-            if (this.VideoComplexType == VideoComplexTypeEnum.EthernetController)
+            if (this.VideoComplexType == VideoComplexTypeEnum.Piran)
             {
                 var controllerIpRequiredAttribute = new RequiredAttribute();
                 // Reports no member name, so the error is not tied to the ControllerIp field.

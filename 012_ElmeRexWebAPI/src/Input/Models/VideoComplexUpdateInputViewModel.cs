@@ -29,7 +29,7 @@ namespace ElmeRex.Web.API.Input.Models
         {
             var errors = new List<ValidationResult>();
 
-            if (this.VideoComplexType == VideoComplexTypeEnum.EthernetController)
+            if (this.VideoComplexType == VideoComplexTypeEnum.Piran)
             {
                 var controllerIpRequiredAttribute = new RequiredAttribute();
                 // Error has no member name, so it shows as a model-level error.
