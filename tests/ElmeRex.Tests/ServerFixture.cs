@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
 using DotNet.Helpers;
@@ -13,6 +14,7 @@ using ElmeRex.Configuration;
 using ElmeRex.Context;
 using ElmeRex.Server;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Hosting;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -63,6 +65,12 @@ namespace ElmeRex.Tests
         public string Folder { get; }
 
         public string Token { get; }
+
+        /// <summary>
+        /// The services of the host that the service runs now.
+        /// </summary>
+        public IServiceProvider Services => ((IHost)typeof(KestrelHostService)
+            .GetField("_host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_service)).Services;
 
         /// <summary>
         /// Read from host-ext-config.json on each call, so the tests follow a port change.
@@ -120,6 +128,17 @@ namespace ElmeRex.Tests
                 new { secureObjectId = siteId, name = "unit " + cameraIp, cameraIp, controllerIp, videoComplexType = type });
             Assert.Equal(HttpStatusCode.Created, response.StatusCode);
             return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("id").GetInt32();
+        }
+
+        public static async Task Eventually(Func<Task<bool>> condition, string what)
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                if (await condition())
+                    return;
+                await Task.Delay(200);
+            }
+            throw new TimeoutException("Still not: " + what);
         }
 
         public async Task WaitUntilAnswering()

@@ -294,7 +294,7 @@ namespace ElmeRex.Web.API.Controllers
 
             if (!success)
             {
-                return StatusCode(304, "Camera reloading failed");
+                return StatusCode(304);
             }
 
             return Ok();
@@ -326,7 +326,7 @@ namespace ElmeRex.Web.API.Controllers
 
             if (!result)
             {
-                return StatusCode(304, "Controller net params updating failed");
+                return StatusCode(304);
             }
 
             complex = _mapper.Map(model, complex);
@@ -362,7 +362,7 @@ namespace ElmeRex.Web.API.Controllers
             var result = await _bspDriver.ActivateScreenWiperAsync(complex.CameraIp);
             if (!result)
             {
-                return StatusCode(304, "Wiper activating failed");
+                return StatusCode(304);
             }
             return Ok();
         }
@@ -394,7 +394,7 @@ namespace ElmeRex.Web.API.Controllers
             var result = await _bspDriver.SwitchLightAsync(complex.CameraIp, lightOn);
             if (!result)
             {
-                return StatusCode(304, "Light switching failed");
+                return StatusCode(304);
             }
 
             return Ok();
@@ -427,7 +427,7 @@ namespace ElmeRex.Web.API.Controllers
             var result = await _bspDriver.SetCameraModeAsync(complex.CameraIp, (int)mode);
             if (!result)
             {
-                return StatusCode(304, "Day/night mode switching failed");
+                return StatusCode(304);
             }
 
             _bspStateStore.UpdateMode(id, mode);
