@@ -214,23 +214,27 @@ namespace ElmeRex.Tests
             _devices.SetController("127.0.0.71", new { CameraRestarts = 0 });
             _devices.SetController("127.0.0.72", new { CameraRestarts = 0 });
             Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{refused}/autoReloadingEnabled", false)).StatusCode);
+            // No loopback camera fails its ping, so the lost cameras are pushed through the
+            // program's own store and bus; the polling may replace them in between, hence the
+            // repeats below.
+            async Task<bool> PushLostCamerasAndSeeReload()
+            {
+                var services = _server.Services;
+                services.GetRequiredService<IPiranStateStore>().PushStates(new[] { allowed, refused }
+                    .Select(id => new PiranComplexStateModel { ComplexId = id, IsControllerResponded = true, IsPowerSuplySwitchOn = true, IsHeaterNormal = true })
+                    .ToList());
+                await services.GetRequiredService<IEventPublisher>().PublishEventAsync(new PiranStatesUpdatedEvent());
+                using var db = _server.NewContext();
+                return await db.VideoComplexLogs.AnyAsync(log => log.VideoComplexId == allowed && log.MessageId == (int)VideoComplexLogType.AutoReloading);
+            }
             var appConfig = new AppConfigHelper(Path.Combine(_server.Folder, "app-ext-config.json"));
-            appConfig.PrepareChange().SetComplexAutoReloading(true).SetComplexAutoReloadingTimeout(0).Save();
+            appConfig.PrepareChange().SetComplexAutoReloading(true).SetComplexAutoReloadingTimeout(10).Save();
+            Assert.False(await PushLostCamerasAndSeeReload());
+            Assert.Equal(0, _devices.Controller("127.0.0.71").GetProperty("CameraRestarts").GetInt32());
+            appConfig.PrepareChange().SetComplexAutoReloadingTimeout(0).Save();
             try
             {
-                // No loopback camera fails its ping, so the lost cameras are pushed through the
-                // program's own store and bus; the polling may replace them in between, hence the
-                // repeats.
-                await ServerFixture.Eventually(async () =>
-                {
-                    var services = _server.Services;
-                    services.GetRequiredService<IPiranStateStore>().PushStates(new[] { allowed, refused }
-                        .Select(id => new PiranComplexStateModel { ComplexId = id, IsControllerResponded = true, IsPowerSuplySwitchOn = true, IsHeaterNormal = true })
-                        .ToList());
-                    await services.GetRequiredService<IEventPublisher>().PublishEventAsync(new PiranStatesUpdatedEvent());
-                    using var db = _server.NewContext();
-                    return await db.VideoComplexLogs.AnyAsync(log => log.VideoComplexId == allowed && log.MessageId == (int)VideoComplexLogType.AutoReloading);
-                }, "automatic reload");
+                await ServerFixture.Eventually(PushLostCamerasAndSeeReload, "automatic reload");
             }
             finally
             {
