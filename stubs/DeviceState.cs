@@ -32,7 +32,7 @@ namespace ElmeRex.Stubs
         /// <summary>
         /// Writes a new file and renames it over the old one, so a reader never sees half a file.
         /// </summary>
-        public static void Write<T>(string path, T state)
+        private static void Write<T>(string path, T state)
         {
             File.WriteAllText(path + ".new", JsonSerializer.Serialize(state, Options));
             File.Move(path + ".new", path, true);

@@ -42,11 +42,7 @@ namespace ElmeRex.Stubs.PiranController
                 Console.WriteLine("Usage: PiranController <appsettings.json> <state folder> <controller ip> [<controller ip> ...]");
                 return;
             }
-            var hardware = JsonDocument.Parse(File.ReadAllText(args[0])).RootElement.GetProperty("Hardware");
-            var ports = new[] { "PiranComplexDriver", "PiranComplexStateDriver" }
-                .Select(driver => (hardware.GetProperty(driver).GetProperty("RemotePort").GetInt32(),
-                                   hardware.GetProperty(driver).GetProperty("LocalPort").GetInt32()))
-                .ToArray();
+            var ports = Ports(args[0]);
             Directory.CreateDirectory(args[1]);
             foreach (var ip in args.Skip(2))
             {
@@ -57,6 +53,18 @@ namespace ElmeRex.Stubs.PiranController
         }
 
         public static string StatePath(string stateFolder, string ip) => Path.Combine(stateFolder, $"controller-{ip}.json");
+
+        /// <summary>
+        /// The (RemotePort, LocalPort) pairs of both Piran drivers in the server's appsettings.json.
+        /// </summary>
+        public static (int RemotePort, int LocalPort)[] Ports(string appsettingsPath)
+        {
+            var hardware = JsonDocument.Parse(File.ReadAllText(appsettingsPath)).RootElement.GetProperty("Hardware");
+            return new[] { "PiranComplexDriver", "PiranComplexStateDriver" }
+                .Select(driver => (hardware.GetProperty(driver).GetProperty("RemotePort").GetInt32(),
+                                   hardware.GetProperty(driver).GetProperty("LocalPort").GetInt32()))
+                .ToArray();
+        }
 
         /// <summary>
         /// Binds every (remote port, local port) pair at once and serves until the token is

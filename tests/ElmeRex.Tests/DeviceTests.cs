@@ -32,10 +32,7 @@ namespace ElmeRex.Tests
         public DeviceStandIns()
         {
             Folder = Directory.CreateTempSubdirectory("elmerex-devices-").FullName;
-            var hardware = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"))).RootElement.GetProperty("Hardware");
-            var ports = new[] { "PiranComplexDriver", "PiranComplexStateDriver" }
-                .Select(driver => (hardware.GetProperty(driver).GetProperty("RemotePort").GetInt32(), hardware.GetProperty(driver).GetProperty("LocalPort").GetInt32()))
-                .ToArray();
+            var ports = ControllerStandIn.Ports(Path.Combine(AppContext.BaseDirectory, "appsettings.json"));
             for (var i = 1; i <= 4; i++)
             {
                 CameraStandIn.Serve(IPAddress.Parse($"127.0.0.8{i}"), Folder, _stop.Token);

@@ -141,22 +141,18 @@ namespace ElmeRex.Tests
             throw new TimeoutException("Still not: " + what);
         }
 
-        public async Task WaitUntilAnswering()
-        {
-            for (var i = 0; i < 150; i++)
+        public Task WaitUntilAnswering() =>
+            Eventually(async () =>
             {
                 try
                 {
-                    if ((await _http.GetAsync(BaseUrl + "/api/videoComplexes/types")).IsSuccessStatusCode)
-                        return;
+                    return (await _http.GetAsync(BaseUrl + "/api/videoComplexes/types")).IsSuccessStatusCode;
                 }
                 catch (HttpRequestException)
                 {
+                    return false;
                 }
-                await Task.Delay(200);
-            }
-            throw new TimeoutException("The server does not answer on " + BaseUrl);
-        }
+            }, "the server answers on " + BaseUrl);
 
         public void Dispose()
         {
