@@ -162,6 +162,9 @@ namespace ElmeRex.Tests
             var piran = await _server.CreateUnit(site, 1, "127.0.0.70", "127.0.0.73");
             var bsp = await _server.CreateUnit(site, 2, "127.0.0.83");
             await WaitForState(bsp, state => state.GetProperty("cameraConnection").GetBoolean(), "camera answers");
+            // The new unit's settings are read from the controller first; the driver hands a reply
+            // that came after its timeout to the next exchange with that controller.
+            await ServerFixture.Eventually(async () => (await _server.Get($"/api/videoComplexes/{piran}")).GetProperty("controllerGateway").ValueKind == JsonValueKind.String, "settings read");
 
             Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
             Assert.Equal(1, _devices.Controller("127.0.0.73").GetProperty("CameraRestarts").GetInt32());
