@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -10,6 +12,7 @@ using ElmeRex.BackgroundServices;
 using ElmeRex.Configuration;
 using ElmeRex.Context.Models;
 using ElmeRex.EventBus.Events;
+using ElmeRex.Hardware;
 using ElmeRex.States;
 using JKang.EventBus;
 using Microsoft.EntityFrameworkCore;
@@ -33,7 +36,7 @@ namespace ElmeRex.Tests
         {
             Folder = Directory.CreateTempSubdirectory("elmerex-devices-").FullName;
             var ports = ControllerStandIn.Ports(Path.Combine(AppContext.BaseDirectory, "appsettings.json"));
-            for (var i = 1; i <= 4; i++)
+            for (var i = 1; i <= 5; i++)
             {
                 CameraStandIn.Serve(IPAddress.Parse($"127.0.0.8{i}"), Folder, _stop.Token);
                 ControllerStandIn.Serve(IPAddress.Parse($"127.0.0.7{i}"), ports, Folder, _stop.Token);
@@ -162,9 +165,6 @@ namespace ElmeRex.Tests
             var piran = await _server.CreateUnit(site, 1, "127.0.0.70", "127.0.0.73");
             var bsp = await _server.CreateUnit(site, 2, "127.0.0.83");
             await WaitForState(bsp, state => state.GetProperty("cameraConnection").GetBoolean(), "camera answers");
-            // The new unit's settings are read from the controller first; the driver hands a reply
-            // that came after its timeout to the next exchange with that controller.
-            await ServerFixture.Eventually(async () => (await _server.Get($"/api/videoComplexes/{piran}")).GetProperty("controllerGateway").ValueKind == JsonValueKind.String, "settings read");
 
             Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
             Assert.Equal(1, _devices.Controller("127.0.0.73").GetProperty("CameraRestarts").GetInt32());
@@ -190,6 +190,30 @@ namespace ElmeRex.Tests
             _devices.SetCamera("127.0.0.83", new { Answers = false });
             Assert.Equal((HttpStatusCode)304, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
             Assert.Equal((HttpStatusCode)304, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{bsp}/light", false)).StatusCode);
+        }
+
+        [Fact]
+        public async Task AControllerReplyAfterTheTimeoutIsNotHandedToTheNextCommand()
+        {
+            var site = await _server.CreateSite("Late");
+            var piran = await _server.CreateUnit(site, 1, "127.0.0.70", "127.0.0.75");
+            // Once its settings are read, no other exchange with the controller comes between.
+            await ServerFixture.Eventually(async () => (await _server.Get($"/api/videoComplexes/{piran}")).GetProperty("controllerGateway").ValueKind == JsonValueKind.String, "settings read");
+            _devices.SetController("127.0.0.75", new { Answers = false });
+            Assert.Equal((HttpStatusCode)304, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
+
+            using (var controller = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.75"), 0)))
+            {
+                var late = Encoding.ASCII.GetBytes("OK\r\n");
+                await controller.SendAsync(late, late.Length, new IPEndPoint(IPAddress.Loopback, _server.Services.GetRequiredService<PiranComplexDriverOptions>().LocalPort));
+            }
+            // Time for the driver's listener to take the late reply before the next command.
+            await Task.Delay(300);
+            Assert.Equal((HttpStatusCode)304, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
+
+            _devices.SetController("127.0.0.75", new { });
+            Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
+            Assert.Equal(1, _devices.Controller("127.0.0.75").GetProperty("CameraRestarts").GetInt32());
         }
 
         [Fact]

@@ -59,12 +59,11 @@ namespace ElmeRex.Hardware.Udp
             var responseAwaiter = _reponseAwaiters.GetOrAdd(ip, new ResponseAwaiter());
             // Returns after ms even when no reply came; no exception is raised on timeout.
             await Task.WhenAny(Task.Delay(ms), responseAwaiter.Awaiter);
+            // Removed after a timeout too, so a late reply finds no waiter and is dropped.
+            _reponseAwaiters.TryRemove(ip, out _);
 
             if (responseAwaiter.Awaiter.IsCompleted)
             {
-                // The entry is removed only on completion, so after a timeout the uncompleted
-                // waiter stays and takes the next reply from that IP.
-                _reponseAwaiters.TryRemove(ip, out _);
                 lock (responseAwaiter)
                 {
                     return new UdpResponse
