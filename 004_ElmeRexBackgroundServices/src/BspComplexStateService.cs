@@ -39,6 +39,9 @@ namespace ElmeRex.BackgroundServices
         public override async Task Loop()
         {
             _logger.LogInformation($"Bsp complex state service. Loop number {LoopNumber}");
+            // The context lives as long as the service, so the rows of a failed pass are still
+            // tracked; they are dropped, or every pass that reuses the number would fail again.
+            _context.ChangeTracker.Clear();
 
             var bspComplexes = await _context.BspVideoComplexes
                 .AsNoTracking()

@@ -39,6 +39,9 @@ namespace ElmeRex.BackgroundServices
         public override async Task Loop()
         {
             _logger.LogInformation($"Piran complex state service. Loop number {LoopNumber}");
+            // The context lives as long as the service, so the rows of a failed pass are still
+            // tracked; they are dropped, or every pass that reuses the number would fail again.
+            _context.ChangeTracker.Clear();
             var piranComplexes = await _context.PiranVideoComplexes
                 .AsNoTracking()
                 .Where(item => item.IsActive && item.SecureObject.IsActive)

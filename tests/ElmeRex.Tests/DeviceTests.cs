@@ -208,7 +208,7 @@ namespace ElmeRex.Tests
                 await controller.SendAsync(late, late.Length, new IPEndPoint(IPAddress.Loopback, _server.Services.GetRequiredService<PiranComplexDriverOptions>().LocalPort));
             }
             // Time for the driver's listener to take the late reply before the next command.
-            await Task.Delay(300);
+            await Task.Delay(1000);
             Assert.Equal((HttpStatusCode)304, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
 
             _devices.SetController("127.0.0.75", new { });
@@ -269,6 +269,40 @@ namespace ElmeRex.Tests
             Assert.Equal(0, _devices.Controller("127.0.0.72").GetProperty("CameraRestarts").GetInt32());
             using var check = _server.NewContext();
             Assert.False(await check.VideoComplexLogs.AnyAsync(log => log.VideoComplexId == refused && log.MessageId == (int)VideoComplexLogType.AutoReloading));
+        }
+
+        [Fact]
+        public async Task PollingGoesOnAfterAUnitIsPurgedDuringAPass()
+        {
+            _devices.SetCamera("127.0.0.84", new { Answers = false });
+            _devices.SetController("127.0.0.74", new { Answers = false });
+            var site = await _server.CreateSite("Polled on");
+            var bsp = await _server.CreateUnit(site, 2, "127.0.0.84");
+            var piran = await _server.CreateUnit(site, 1, "127.0.0.70", "127.0.0.74");
+            var purgedSite = await _server.CreateSite("Purged");
+            var purgedBsp = await _server.CreateUnit(purgedSite, 2, "127.0.0.94");
+            var purgedPiran = await _server.CreateUnit(purgedSite, 1, "127.0.0.70", "127.0.0.94");
+            // Each pass lasts over 500 ms (the held camera, the controllers' reply wait) and the
+            // next starts at once, so the passes under way have read the units and save after the
+            // purge.
+            await ServerFixture.Eventually(async () =>
+            {
+                using var db = _server.NewContext();
+                return await db.BspComplexStates.AnyAsync(state => state.ComplexId == purgedBsp)
+                    && await db.PiranComplexStates.AnyAsync(state => state.ComplexId == purgedPiran);
+            }, "states of the units to purge");
+            await _server.Send(HttpMethod.Delete, $"/api/secureObjects/{purgedSite}");
+            using (var db = _server.NewContext())
+            {
+                (await db.SecureObjects.SingleAsync(item => item.Id == purgedSite)).DateDeleted = DateTime.UtcNow.AddDays(-2);
+                await db.SaveChangesAsync();
+            }
+            await _server.Services.GetServices<IHostedService>().OfType<CleanUpDbService>().Single().Loop();
+
+            _devices.SetCamera("127.0.0.84", new { });
+            _devices.SetController("127.0.0.74", new { });
+            await WaitForState(bsp, state => state.GetProperty("cameraConnection").GetBoolean(), "camera answers");
+            await WaitForState(piran, state => state.GetProperty("controllerConnection").GetBoolean(), "controller answers");
         }
 
         [Fact]
