@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Net;
+using System.Net.Sockets;
 
 namespace AspNet.Helpers
 {
@@ -18,9 +19,10 @@ namespace AspNet.Helpers
         return( false );
       }
 
-      // IPAddress.TryParse also accepts IPv6 text and short IPv4 forms such as "1.2", so this
-      // check admits more than dotted quads.
-      return IPAddress.TryParse( address, out IPAddress ip );
+      // IPAddress.TryParse also accepts IPv6 text and short IPv4 forms such as "1.2", so only an
+      // IPv4 address written as four parts passes.
+      return IPAddress.TryParse( address, out IPAddress ip ) && ip.AddressFamily == AddressFamily.InterNetwork
+        && address.Split( '.' ).Length == 4;
     }
   }
 }

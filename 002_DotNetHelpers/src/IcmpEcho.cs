@@ -46,8 +46,8 @@ namespace DotNet.Helpers
         /// <returns>返回的结果如果为true则返回可达，否则不可达</returns>
         public bool Send(IPAddress ip, int timeout)
         {
-            Ping pingSender = new Ping();
-            // Throws if the timeout is negative. Ping is IDisposable but is never disposed here.
+            using Ping pingSender = new Ping();
+            // Throws if the timeout is negative.
             PingReply reply = pingSender.Send(ip, timeout);
             if (reply!=null)
             {

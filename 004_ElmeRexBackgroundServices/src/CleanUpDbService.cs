@@ -29,6 +29,9 @@ namespace ElmeRex.BackgroundServices
         public override async Task Loop()
         {
             _logger.LogInformation("Start executing CleanUpDbService");
+            // The context lives as long as the service, so the removals of a failed pass are still
+            // tracked; they are dropped, or the next save would repeat them.
+            _context.ChangeTracker.Clear();
             // A one-day grace period keeps recently deleted items before they are purged.
             var removeUntilDate = DateTime.UtcNow.AddDays(-1);
             await RemoveComplexesAndTheirLogs(removeUntilDate);

@@ -35,6 +35,9 @@ namespace ElmeRex.BackgroundServices
         public override async Task Loop()
         {
             _logger.LogInformation("Start execute PiranComplexControllerParamsService");
+            // The context lives as long as the service, so the changes of a failed pass are still
+            // tracked; they are dropped, or every later save would repeat them.
+            _context.ChangeTracker.Clear();
 
             // Only controllers of active complexes with incomplete settings are queried;
             // AsNoTracking leaves nothing tracked before the reload below.

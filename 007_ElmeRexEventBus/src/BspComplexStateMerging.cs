@@ -19,14 +19,14 @@ namespace ElmeRex.EventBus
 
 			var last = orderedStates.Last();
 
-			// DateTime is not copied, unlike in the Piran merge, so the merged state keeps the
-			// default value.
 			return new BspComplexStateModel {
 				ComplexId = orderedStates.First().ComplexId,
 				Complex = orderedStates.First().Complex,
 				IsCameraPingSuccess = orderedStates.Any(item => item.IsCameraPingSuccess),
 
-				CameraMode = last.CameraMode
+				CameraMode = last.CameraMode,
+				RequestId = last.RequestId,
+				DateTime = last.DateTime
 			};
 		}
 	}

@@ -29,6 +29,7 @@ namespace ElmeRex.EventBus
 				IsLightSwitchOn = last.IsLightSwitchOn,
 				IsPowerSuplySwitchOn = last.IsPowerSuplySwitchOn,
 				Temperature = last.Temperature,
+				RequestId = last.RequestId,
 				DateTime = last.DateTime,
 				IsHeaterNormal = last.IsHeaterNormal,
 				IsTemperatureGreaterNormal = last.IsTemperatureGreaterNormal,

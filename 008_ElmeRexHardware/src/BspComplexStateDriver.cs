@@ -64,8 +64,9 @@ namespace ElmeRex.Hardware
 
             else
             {
-                if (strResult.Contains("200 OK") && strResult.Contains("moduledaynight"))
-                    return (int.Parse(strResult.Substring(strResult.IndexOf("<moduledaynight>") + 16, 1)));
+                if (strResult.Contains("200 OK") && strResult.Contains("<moduledaynight>")
+                    && int.TryParse(strResult.Substring(strResult.IndexOf("<moduledaynight>") + 16, 1), out var mode))
+                    return mode;
                 else
                     return 4;
             }

@@ -81,7 +81,12 @@ namespace ElmeRex.Hardware
             }
             catch (IOException)
             {
-                _response = null;
+                // A camera that keeps the connection open ends the read by the receive timeout.
+                _response = pos > 0 ? Encoding.ASCII.GetString(buffer, 0, pos) : null;
+            }
+            finally
+            {
+                _client.Close();
             }
         }
 
@@ -132,7 +137,12 @@ namespace ElmeRex.Hardware
             }
             catch (IOException)
             {
-                _response = null;
+                // A camera that keeps the connection open ends the read by the receive timeout.
+                _response = pos > 0 ? Encoding.ASCII.GetString(buffer, 0, pos) : null;
+            }
+            finally
+            {
+                _client.Close();
             }
         }
     }

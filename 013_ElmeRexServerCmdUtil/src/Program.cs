@@ -192,7 +192,7 @@ namespace ElmeRex.Server.CmdUtil {
             string path = Path.Combine(GetServerDirectory(), "database.db");
             var connectionStr = $"Data Source={path}";
             var builder = new DbContextOptionsBuilder().UseSqlite(connectionStr);
-            var context = new ElmeRexContext(builder.Options);
+            using var context = new ElmeRexContext(builder.Options);
             using (IDbContextTransaction transaction = context.Database.BeginTransaction()) {
                 try {
                     context.AddRange(secureObjs);
@@ -202,6 +202,7 @@ namespace ElmeRex.Server.CmdUtil {
                 catch (Exception ex) {
                     transaction.Rollback();
                     Console.WriteLine("Не удалось произвести миграцию " + ex.Message);
+                    ExecuteCmdConveyer(TranslateToCmdInstructions(CommandTypeEnum.Start));
                     return;
                 }
             }

@@ -85,7 +85,7 @@ namespace ElmeRex.Server.CmdUtil {
                 bytes = new byte[fs.Length];
                 fs.Read(bytes, 0, bytes.Length);
             }
-            return _decrypter.Decrypt(bytes).Split('\n');
+            return _decrypter.Decrypt(bytes).Split('\n', StringSplitOptions.RemoveEmptyEntries);
         }
 
         class Decrypter {

@@ -3,7 +3,8 @@
 // closes the connection: POST cgi-bin/getxml reports the day/night mode; GET cgi-bin/senddata.cgi
 // carries the commands (isp DN sets the mode, ptz AD switches the light or runs the wiper,
 // RebootDevice reboots). Each camera's state is the file camera-<ip>.json in the state folder; with
-// "Answers": false the camera takes the connection but never replies.
+// "Answers": false the camera takes the connection but never replies; with "KeepsOpen": true it
+// keeps the connection open after its reply, as HTTP/1.1 allows, until the driver closes it.
 //
 // Usage: BspCamera <state folder> <camera ip> [<camera ip> ...]   (port 80 needs root)
 using System;
@@ -20,6 +21,7 @@ namespace ElmeRex.Stubs.BspCamera
     public class CameraState
     {
         public bool Answers { get; set; } = true;
+        public bool KeepsOpen { get; set; }
         public int Mode { get; set; }
         public bool Light { get; set; }
         public int WiperRuns { get; set; }
@@ -105,7 +107,7 @@ namespace ElmeRex.Stubs.BspCamera
                     return;
                 }
                 Console.WriteLine($"{Path.GetFileName(statePath)}: {target}");
-                await Reply(stream, "200 OK", body);
+                await Reply(stream, "200 OK", body, state.KeepsOpen);
             }
         }
 
@@ -153,14 +155,17 @@ namespace ElmeRex.Stubs.BspCamera
             }
         }
 
-        private static async Task Reply(NetworkStream stream, string status, string body)
+        private static async Task Reply(NetworkStream stream, string status, string body, bool keepOpen = false)
         {
-            var response = $"HTTP/1.1 {status}\r\nContent-Type: text/xml\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}";
+            var connection = keepOpen ? "" : "Connection: close\r\n";
+            var response = $"HTTP/1.1 {status}\r\nContent-Type: text/xml\r\nContent-Length: {body.Length}\r\n{connection}\r\n{body}";
             var bytes = Encoding.ASCII.GetBytes(response);
             await stream.WriteAsync(bytes, 0, bytes.Length);
             // Ends the reply, then reads what the request still holds (a trailing new line), so that
-            // closing does not reset the connection before the driver has read the reply.
-            stream.Socket.Shutdown(SocketShutdown.Send);
+            // closing does not reset the connection before the driver has read the reply. A camera
+            // that keeps the connection open reads until the driver closes it.
+            if (!keepOpen)
+                stream.Socket.Shutdown(SocketShutdown.Send);
             var rest = new byte[256];
             var read = stream.ReadAsync(rest, 0, rest.Length);
             while (await Task.WhenAny(read, Task.Delay(5000)) == read && read.Result > 0)

@@ -101,12 +101,14 @@ namespace ElmeRex.Tests
             var v1 = Directory.CreateTempSubdirectory("elmerex-v1-").FullName;
             Assert.Contains("Не удалось найти папку с данными", _installed.Run("migration", v1));
             Directory.CreateDirectory(Path.Combine(v1, "data"));
-            WriteV1File(v1, "observable_objects.dat", "7\tСклад", "9\tПроходная");
+            WriteV1File(v1, "observable_objects.dat", "7\tСклад", "9\tПроходная", "");
             WriteV1File(v1, "video_complexes.dat", "3\tП-1\t127.0.0.20\t127.0.0.21\t9\t127.0.0.1\t255.0.0.0");
             WriteV1File(v1, "bsp_complexes.dat", "4\tБ-1\t127.0.0.31\t7", "5\tБ-2\t127.0.0.32\t9");
 
             File.Delete(Path.Combine(_installed.Folder, "database.db"));
-            Assert.Contains("Не удалось произвести миграцию", _installed.Run("migration", v1));
+            var failed = _installed.Run("migration", v1);
+            Assert.Contains("Не удалось произвести миграцию", failed);
+            Assert.Contains("start " + ServiceVerbLine, failed);
 
             File.Delete(Path.Combine(_installed.Folder, "database.db"));
             using (var db = _installed.Database())

@@ -186,6 +186,11 @@ namespace ElmeRex.Tests
             Assert.Equal("255.255.255.0", (await _server.Get($"/api/videoComplexes/{piran}")).GetProperty("controllerNetMask").GetString());
             await ServerFixture.Eventually(() => Task.FromResult(_devices.Controller("127.0.0.73").GetProperty("Gateway").GetString() == "127.0.0.254"), "gateway set");
 
+            // A camera that keeps the connection open after its reply is read until the timeout.
+            _devices.SetCamera("127.0.0.83", new { KeepsOpen = true, Mode = 2 });
+            await WaitForState(bsp, state => state.GetProperty("cameraConnection").GetBoolean() && state.GetProperty("cameraMode").GetInt32() == 2, "mode of a camera keeping the connection");
+            Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{bsp}/wiper")).StatusCode);
+
             _devices.SetController("127.0.0.73", new { Answers = false });
             _devices.SetCamera("127.0.0.83", new { Answers = false });
             Assert.Equal((HttpStatusCode)304, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
@@ -202,14 +207,23 @@ namespace ElmeRex.Tests
             _devices.SetController("127.0.0.75", new { Answers = false });
             Assert.Equal((HttpStatusCode)304, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
 
-            using (var controller = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.75"), 0)))
-            {
-                var late = Encoding.ASCII.GetBytes("OK\r\n");
-                await controller.SendAsync(late, late.Length, new IPEndPoint(IPAddress.Loopback, _server.Services.GetRequiredService<PiranComplexDriverOptions>().LocalPort));
-            }
+            var driver = new IPEndPoint(IPAddress.Loopback, _server.Services.GetRequiredService<PiranComplexDriverOptions>().LocalPort);
+            var ok = Encoding.ASCII.GetBytes("OK\r\n");
+            using var controller = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.75"), 0));
+            await controller.SendAsync(ok, ok.Length, driver);
             // Time for the driver's listener to take the late reply before the next command.
             await Task.Delay(1000);
             Assert.Equal((HttpStatusCode)304, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
+
+            // Replies that come together: the first answers, the others are dropped.
+            var restart = _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart");
+            while (!restart.IsCompleted)
+            {
+                for (var i = 0; i < 3; i++)
+                    await controller.SendAsync(ok, ok.Length, driver);
+                await Task.Delay(50);
+            }
+            Assert.Equal(HttpStatusCode.OK, (await restart).StatusCode);
 
             _devices.SetController("127.0.0.75", new { });
             Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, $"/api/videoComplexes/{piran}/restart")).StatusCode);
@@ -314,13 +328,16 @@ namespace ElmeRex.Tests
             var deletedUnit = await _server.CreateUnit(site, 2, "127.0.0.91");
             var freshlyDeleted = await _server.CreateUnit(site, 2, "127.0.0.92");
             var keptUnit = await _server.CreateUnit(site, 2, "127.0.0.93");
+            var restoredSite = await _server.CreateSite("Restored after a failed clean-up");
             await _server.Send(HttpMethod.Delete, $"/api/secureObjects/{oldSite}");
+            await _server.Send(HttpMethod.Delete, $"/api/secureObjects/{restoredSite}");
             await _server.Send(HttpMethod.Delete, $"/api/videoComplexes/{deletedUnit}");
             await _server.Send(HttpMethod.Delete, $"/api/videoComplexes/{freshlyDeleted}");
             using (var db = _server.NewContext())
             {
                 var twoDaysAgo = DateTime.UtcNow.AddDays(-2);
                 (await db.SecureObjects.SingleAsync(item => item.Id == oldSite)).DateDeleted = twoDaysAgo;
+                (await db.SecureObjects.SingleAsync(item => item.Id == restoredSite)).DateDeleted = twoDaysAgo;
                 (await db.VideoComplexes.SingleAsync(item => item.Id == deletedUnit)).DateDeleted = twoDaysAgo;
                 db.AddRange(
                     new VideoComplexLogModel { VideoComplexId = deletedUnit, MessageId = 5, DateTime = DateTime.UtcNow },
@@ -328,10 +345,19 @@ namespace ElmeRex.Tests
                     new VideoComplexLogModel { VideoComplexId = keptUnit, MessageId = 6, DateTime = DateTime.UtcNow });
                 await db.SaveChangesAsync();
             }
+            // A pass whose save fails, then a site is restored: the next pass must keep it.
+            var cleanUp = _server.Services.GetServices<IHostedService>().OfType<CleanUpDbService>().Single();
+            using (var db = _server.NewContext())
+                await db.Database.ExecuteSqlRawAsync("CREATE TRIGGER HoldDeletes BEFORE DELETE ON SecureObject BEGIN SELECT RAISE(ABORT, 'held'); END");
+            await Assert.ThrowsAnyAsync<DbUpdateException>(cleanUp.Loop);
+            using (var db = _server.NewContext())
+                await db.Database.ExecuteSqlRawAsync("DROP TRIGGER HoldDeletes");
+            Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, $"/api/secureObjects/{restoredSite}/restore")).StatusCode);
 
-            await _server.Services.GetServices<IHostedService>().OfType<CleanUpDbService>().Single().Loop();
+            await cleanUp.Loop();
 
             using var check = _server.NewContext();
+            Assert.True(await check.SecureObjects.AnyAsync(item => item.Id == restoredSite));
             Assert.False(await check.SecureObjects.AnyAsync(item => item.Id == oldSite));
             Assert.False(await check.VideoComplexes.AnyAsync(item => item.Id == oldUnit || item.Id == deletedUnit));
             Assert.True(await check.VideoComplexes.AnyAsync(item => item.Id == freshlyDeleted));

@@ -117,8 +117,21 @@ namespace ElmeRex.Tests
             await merger.HandleEventAsync(new PiranStateRequestCompletedEvent(6));
             var merged = Assert.Single(store.GetStates().CurrentStates);
             Assert.True(merged.IsControllerResponded);
-            Assert.Equal(6, merged.Temperature);
+            Assert.Equal((6, 6L), (merged.Temperature, merged.RequestId));
             Assert.IsType<PiranStatesUpdatedEvent>(Assert.Single(devices.Published));
+
+            // A merged Bsp state keeps the time and request of its latest reading.
+            var camera = new BspVideoComplexModel { Name = "camera", CameraIp = "127.0.0.102", SecureObject = new SecureObjectModel { Name = "site" } };
+            context.Add(camera);
+            await context.SaveChangesAsync();
+            var latest = DateTime.UtcNow;
+            context.AddRange(new BspComplexStateModel { RequestId = 2, ComplexId = camera.Id, DateTime = latest.AddSeconds(-1) },
+                new BspComplexStateModel { RequestId = 3, ComplexId = camera.Id, DateTime = latest, IsCameraPingSuccess = true, CameraMode = BSPCameraMode.Night });
+            await context.SaveChangesAsync();
+            var bspStore = new BspStateStore();
+            await new BspUpdateActualStateHandler(context, bspStore, devices, opts).HandleEventAsync(new BspStateRequestCompletedEvent(3));
+            var bspMerged = Assert.Single(bspStore.GetStates().CurrentStates);
+            Assert.Equal((3L, latest, BSPCameraMode.Night), (bspMerged.RequestId, bspMerged.DateTime, bspMerged.CameraMode));
 
             await new PiranRemoveStatesHandler(context, opts).HandleEventAsync(new PiranStateRequestCompletedEvent(6));
             Assert.Equal(new long[] { 3, 4, 5, 6 }, await context.PiranComplexStates.Select(item => item.RequestId).OrderBy(id => id).ToListAsync());

@@ -43,8 +43,7 @@ namespace ElmeRex.Tests
         {
             Folder = Directory.CreateTempSubdirectory("elmerex-").FullName;
             var output = AppContext.BaseDirectory;
-            foreach (var file in Directory.GetFiles(output, "appsettings*.json").Concat(Directory.GetFiles(output, "nlog.*.config")))
-                File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
+            CopySettingsFiles(Folder);
             Directory.CreateDirectory(Path.Combine(Folder, "wwwroot"));
             File.Copy(Path.Combine(output, "wwwroot", "index.html"), Path.Combine(Folder, "wwwroot", "index.html"));
             File.WriteAllText(Path.Combine(Folder, "appsettings.Production.json"), TestSettings);
@@ -63,6 +62,13 @@ namespace ElmeRex.Tests
         }
 
         public string Folder { get; }
+
+        public static void CopySettingsFiles(string folder)
+        {
+            var output = AppContext.BaseDirectory;
+            foreach (var file in Directory.GetFiles(output, "appsettings*.json").Concat(Directory.GetFiles(output, "nlog.*.config")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        }
 
         public string Token { get; }
 

@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading.Channels;
 using System.Threading.Tasks;
@@ -34,6 +36,22 @@ namespace ElmeRex.Tests
             Assert.Equal(5, db.Database.GetAppliedMigrations().Count());
             Assert.Empty(await db.Database.GetPendingMigrationsAsync());
             Assert.Equal(13, await db.Set<VideoComplexLogMessageModel>().CountAsync());
+
+            // A start on a port in use ends the program with an error instead of serving nothing.
+            var folder = Directory.CreateTempSubdirectory("elmerex-busy-").FullName;
+            ServerFixture.CopySettingsFiles(folder);
+            using var busy = new TcpListener(IPAddress.IPv6Any, 0) { Server = { DualMode = true } };
+            busy.Start();
+            File.WriteAllText(Path.Combine(folder, "host-ext-config.json"), $"{{\"Port\":{((IPEndPoint)busy.LocalEndpoint).Port}}}");
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "ElmeRex.Server.dll")) { WorkingDirectory = folder, RedirectStandardOutput = true };
+            using var server = Process.Start(start);
+            var output = server.StandardOutput.ReadToEndAsync();
+            var ended = server.WaitForExit(60000);
+            if (!ended)
+                server.Kill(true);
+            Assert.True(ended, "the server still runs");
+            Assert.Equal(1, server.ExitCode);
+            Assert.Contains("address already in use", await output, StringComparison.OrdinalIgnoreCase);
         }
 
         [Fact]
@@ -47,9 +65,15 @@ namespace ElmeRex.Tests
         [Fact]
         public async Task AdminSignsInWithTheRightPasswordOnly()
         {
+            // An unsalted MD5 hash, as shipped, is replaced with a salted one at the sign-in.
+            var appConfig = new AppConfigHelper(Path.Combine(_server.Folder, "app-ext-config.json"));
+            var md5 = await new Md5HashHelper().CalculateHashAsync(ServerFixture.Password);
+            appConfig.PrepareChange().SetAdminPasswordHash(md5).Save();
             var right = await _server.Send(HttpMethod.Post, "/api/auth", ServerFixture.Password, false);
             Assert.Equal(HttpStatusCode.OK, right.StatusCode);
             Assert.Contains("accessToken", await right.Content.ReadAsStringAsync());
+            Assert.NotEqual(md5, appConfig.GetConfig().Security.AdminPasswordHash);
+            Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, "/api/auth", ServerFixture.Password, false)).StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, (await _server.Send(HttpMethod.Post, "/api/auth", "wrong", false)).StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, (await _server.Send(HttpMethod.Post, "/api/auth", "", false)).StatusCode);
 
@@ -187,13 +211,15 @@ namespace ElmeRex.Tests
             Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, "/api/settings/password", change)).StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, (await _server.Send(HttpMethod.Post, "/api/auth", ServerFixture.Password, false)).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, "/api/auth", "changed-password", false)).StatusCode);
+            var changed = new AppConfigHelper(Path.Combine(_server.Folder, "app-ext-config.json")).GetConfig().Security.AdminPasswordHash;
+            Assert.NotEqual(await new Md5HashHelper().CalculateHashAsync("changed-password"), changed);
 
             // The restart gate stays closed for five seconds after a restart.
             await Task.Delay(6000);
             Assert.Equal(HttpStatusCode.OK, (await _server.Send(HttpMethod.Post, "/api/settings/server/default")).StatusCode);
             var appConfig = new AppConfigHelper(Path.Combine(_server.Folder, "app-ext-config.json")).GetConfig();
             Assert.Equal(500, appConfig.Hardware.Network.ResponseTimeout);
-            Assert.Equal(await new Md5HashHelper().CalculateHashAsync("changed-password"), appConfig.Security.AdminPasswordHash);
+            Assert.Equal(changed, appConfig.Security.AdminPasswordHash);
             await _server.WaitUntilAnswering();
             Assert.Equal(5000, (await _server.Get("/api/settings/server")).GetProperty("port").GetInt32());
 

@@ -82,9 +82,9 @@ namespace ElmeRex.Hardware.Udp
 
         public void StartBuffering()
         {
-            // The buffer is a plain List filled from the listener thread; no lock guards these
-            // calls.
-            _responsesBuffer.Clear();
+            // The buffer is a plain List filled from the listener thread, so each use locks it.
+            lock (_responsesBuffer)
+                _responsesBuffer.Clear();
             _isBufferingMode = true;
         }
 
@@ -93,7 +93,8 @@ namespace ElmeRex.Hardware.Udp
             _isBufferingMode = false;
 
             // Copies each entry so callers do not share instances with the live buffer.
-            return _responsesBuffer.Select(item => new UdpResponse(item)).ToList();
+            lock (_responsesBuffer)
+                return _responsesBuffer.Select(item => new UdpResponse(item)).ToList();
         }
 
         Task RunListening()
@@ -128,19 +129,20 @@ namespace ElmeRex.Hardware.Udp
         void ReceiveMessage(string ip, string message)
         {
             // Replies from IPs with no pending waiter are dropped.
-            if (_reponseAwaiters.TryGetValue(ip, out ResponseAwaiter responseAwaiter) && !responseAwaiter.Awaiter.IsCompleted)
+            if (_reponseAwaiters.TryGetValue(ip, out ResponseAwaiter responseAwaiter) && responseAwaiter.Awaiter.Status == TaskStatus.Created)
                 lock (responseAwaiter)
                 {
                     responseAwaiter.Message = message;
-                    // Running the no-op task marks the waiter complete. The IsCompleted check
-                    // keeps Start from being called twice.
+                    // Running the no-op task marks the waiter complete. Only a waiter not yet
+                    // started takes a reply, so Start is never called twice.
                     responseAwaiter.Awaiter.Start();
                 }
         }
 
         void BufferMessage(string ip, string message)
         {
-            _responsesBuffer.Add(new UdpResponse(ip, message));
+            lock (_responsesBuffer)
+                _responsesBuffer.Add(new UdpResponse(ip, message));
         }
     }
 

@@ -6,8 +6,6 @@ using Microsoft.Extensions.Logging;
 using ElmeRex.Configuration;
 using ElmeRex.Context;
 using System;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace ElmeRex.Web.API.Controllers
@@ -16,7 +14,7 @@ namespace ElmeRex.Web.API.Controllers
     {
         private readonly AuthService _authService;
         private readonly AppConfigHelper _appExternalConfig;
-        private readonly DotNet.Helpers.Md5HashHelper _md5Hash;
+        private readonly DotNet.Helpers.PasswordHashHelper _passwordHash;
 
         public AuthController(
             ILogger<AuthController> logger, 
@@ -24,11 +22,11 @@ namespace ElmeRex.Web.API.Controllers
             IMapper mapper, 
             AuthService authService, 
             AppConfigHelper appConfigHelper,
-            DotNet.Helpers.Md5HashHelper md5Hash) : base(logger, context, mapper)
+            DotNet.Helpers.PasswordHashHelper passwordHash) : base(logger, context, mapper)
         {
             _authService = authService;
             _appExternalConfig = appConfigHelper;
-            _md5Hash = md5Hash;
+            _passwordHash = passwordHash;
         }
 
         [AllowAnonymous]
@@ -40,28 +38,24 @@ namespace ElmeRex.Web.API.Controllers
                 return BadRequest("Password is required");
             }
 
-            var passwordHash = await _md5Hash.CalculateHashAsync(password);   
             var fromConfig = _appExternalConfig.GetConfig().Security.AdminPasswordHash;
-            if (!HashesMatch(passwordHash, fromConfig))
+            if (!await _passwordHash.VerifyAsync(password, fromConfig))
             {
                 ModelState.AddModelError("password", "Incorrect password");
                 return BadRequest(ModelState);
             }
 
-            var tokenObj = _authService.CreateToken("admin");
-            return Ok(tokenObj);
-        }
-
-        private static bool HashesMatch(string computed, string expected)
-        {
-            if (computed == null || expected == null)
+            // An older unsalted hash is replaced with a salted one once the password is known.
+            if (!_passwordHash.IsSalted(fromConfig))
             {
-                return false;
+                _appExternalConfig
+                    .PrepareChange()
+                    .SetAdminPasswordHash(_passwordHash.CalculateHash(password))
+                    .Save();
             }
 
-            return CryptographicOperations.FixedTimeEquals(
-                Encoding.UTF8.GetBytes(computed),
-                Encoding.UTF8.GetBytes(expected));
+            var tokenObj = _authService.CreateToken("admin");
+            return Ok(tokenObj);
         }
 
         [HttpGet("refresh")]

@@ -75,7 +75,7 @@ namespace ElmeRex.Web.API.Controllers
             _context.Add(secureObject);
             await _context.SaveChangesAsync();
             await _eventBus.PublishEventAsync(new SecureObjectCreatedEvent(secureObject.Id));
-            return CreatedAtAction(nameof(GetSecureObjects), _mapper.Map<SecureObjectOutputModel>(secureObject));
+            return CreatedAtAction(nameof(GetSecureObject), new { id = secureObject.Id }, _mapper.Map<SecureObjectOutputModel>(secureObject));
         }
 
         [HttpPut("{id:int}")]

@@ -16,7 +16,7 @@ namespace ElmeRex.Web.API.Controllers
         private readonly AppConfigHelper _appExternalConfig;
         private readonly HostConfigHelper _hostExternalConfig;
         private readonly ServerRestartSender _serverRestarter;
-        private readonly Md5HashHelper _md5Hash;
+        private readonly PasswordHashHelper _passwordHash;
 
         public SettingsController(
             ILogger<SettingsController> logger,
@@ -25,12 +25,12 @@ namespace ElmeRex.Web.API.Controllers
             AppConfigHelper appConfigHelper,
             HostConfigHelper hostConfigHelper,
             ServerRestartSender restarter,
-            Md5HashHelper md5Hash) : base(logger, context, mapper)
+            PasswordHashHelper passwordHash) : base(logger, context, mapper)
         {
             _appExternalConfig = appConfigHelper;
             _hostExternalConfig = hostConfigHelper;
             _serverRestarter = restarter;
-            _md5Hash = md5Hash;
+            _passwordHash = passwordHash;
         }
 
         [HttpGet("server")]
@@ -97,9 +97,9 @@ namespace ElmeRex.Web.API.Controllers
         [HttpPost("password")]
         public async Task<ActionResult> UpdateAdminPassword([FromBody] PasswordUpdateViewModel model)
         {
-            var isCurrentPasswordCorrect = 
-                await _md5Hash.CalculateHashAsync(model.CurrentPassword) 
-                == _appExternalConfig.GetConfig().Security.AdminPasswordHash;
+            var isCurrentPasswordCorrect = await _passwordHash.VerifyAsync(
+                model.CurrentPassword,
+                _appExternalConfig.GetConfig().Security.AdminPasswordHash);
             
             if (!isCurrentPasswordCorrect)
             {
@@ -107,7 +107,7 @@ namespace ElmeRex.Web.API.Controllers
                 return BadRequest(ModelState);
             }
 
-            var newPasswordHash = await _md5Hash.CalculateHashAsync(model.NewPassword);
+            var newPasswordHash = _passwordHash.CalculateHash(model.NewPassword);
 
             _appExternalConfig
                 .PrepareChange()

@@ -113,7 +113,7 @@ namespace ElmeRex.Web.API.Controllers
                 .ToListAsync();
 
             var bspComplexes = await _mapper.ProjectTo<VideoComplexOutputModel>(_context.BspVideoComplexes.AsNoTracking()
-                .Where(item => item.IsActive && item.SecureObjectId == secureObjectId))
+                .Where(item => item.IsActive && item.SecureObject.IsActive && item.SecureObjectId == secureObjectId))
                 .ToListAsync();
 
             var result = piranComplexes.Concat(bspComplexes).OrderBy(item => item.Id).ToList();
@@ -152,7 +152,7 @@ namespace ElmeRex.Web.API.Controllers
             await _context.SaveChangesAsync();
 
             await _eventBus.PublishEventAsync(new VideoComplexCreatedEvent(complex.Id));
-            return CreatedAtAction(nameof(GetComplexes), _mapper.Map<VideoComplexOutputModel>(complex));
+            return CreatedAtAction(nameof(GetComplex), new { id = complex.Id }, _mapper.Map<VideoComplexOutputModel>(complex));
         }
 
 

@@ -48,7 +48,8 @@ namespace ElmeRex.Server
 
             // Each pass builds a fresh host and blocks in Run until it stops; a restart request
             // stops the current host, and the loop then builds a new one with reread
-            // configuration. Only cancellation ends the loop.
+            // configuration. Only cancellation ends the loop; a host that fails to build or run
+            // ends the process as a crash, which the service recovery restarts.
             _hostLoopTask = Task.Run(() =>
             {
                 while (!hostLoopToken.IsCancellationRequested)
@@ -56,7 +57,11 @@ namespace ElmeRex.Server
                     _host = CreateHostBuilder().Build();
                     _host.Run();
                 }
-            }, hostLoopToken);
+            }, hostLoopToken).ContinueWith(task =>
+            {
+                Console.WriteLine(task.Exception);
+                Environment.Exit(1);
+            }, TaskContinuationOptions.OnlyOnFaulted);
 
             return true;
         }

@@ -48,7 +48,8 @@ namespace ElmeRex.Server
                 });
             });
 
-            // Reset after Topshelf returns so the process exit code is always zero.
+            // Reset after Topshelf returns so the process exit code is zero; only a failed host
+            // loop exits with 1, before this.
             Environment.ExitCode = 0;
         }
     }

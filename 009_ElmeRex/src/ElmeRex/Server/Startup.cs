@@ -57,6 +57,7 @@ namespace ElmeRex.Server
 
             services.AddTransient<AuthService>();
             services.AddTransient<Md5HashHelper>();
+            services.AddTransient<PasswordHashHelper>();
             services.AddTransient<ServerRestartSender>();
         }
 
