@@ -80,7 +80,7 @@ namespace ElmeRex.BackgroundServices
             {
                 // Single throws if the ping driver returns no result, or more than one, for a
                 // complex's camera IP. Complexes sharing a camera IP read the same result.
-                var camerPingResult = cameraPingResponses.Single(item => item.Ip == complex.CameraIp);
+                var cameraPingResult = cameraPingResponses.Single(item => item.Ip == complex.CameraIp);
                 // Null means the controller did not answer this round. A duplicate IP in the
                 // response throws.
                 var controllerState = controllerStateResponses.SingleOrDefault(item => item.ControllerIp == complex.ControllerIp);
@@ -90,7 +90,7 @@ namespace ElmeRex.BackgroundServices
                 {
                     ComplexId = complex.Id,
                     DateTime = DateTime.UtcNow,
-                    IsCameraPingSuccess = camerPingResult.IsSuccess,
+                    IsCameraPingSuccess = cameraPingResult.IsSuccess,
                     RequestId = LoopNumber,
                     IsControllerResponded = controllerState != null
                 };

@@ -19,8 +19,8 @@ namespace ElmeRex.Hardware
         /// Static and shared by all instances; only the first instance's LocalPort is bound, later
         /// ports are ignored.
         /// </summary>
-        static UdpReciever udpReciever;
-        static object recieverLock = new object();
+        static UdpReceiver udpReceiver;
+        static object receiverLock = new object();
         /// <summary>
         /// One semaphore per controller IP keeps replies from two exchanges with the same device
         /// from being mixed up.
@@ -31,10 +31,10 @@ namespace ElmeRex.Hardware
         {
             _remotePort = opts.RemotePort;
             _controllerResponseTimeout = networkOptions.ResponseTimeout;
-            lock (recieverLock)
+            lock (receiverLock)
             {
-                if (udpReciever == null)
-                    udpReciever = new UdpReciever(opts.LocalPort);
+                if (udpReceiver == null)
+                    udpReceiver = new UdpReceiver(opts.LocalPort);
             }
         }
 
@@ -45,7 +45,7 @@ namespace ElmeRex.Hardware
             {
                 var sender = new UdpSender();
                 // The waiter is registered before sending so that a fast reply is not missed.
-                var waitResponseTask = udpReciever.WaitResponse(ip, _controllerResponseTimeout);
+                var waitResponseTask = udpReceiver.WaitResponse(ip, _controllerResponseTimeout);
 
                 await sender.Send(ip, _remotePort, ControllerMessages.RestartCamera);
                 response = await waitResponseTask;
@@ -72,7 +72,7 @@ namespace ElmeRex.Hardware
             await ProtectExchange(async () =>
             {
                 var sender = new UdpSender();
-                var waitResponseTask = udpReciever.WaitResponse(ip, _controllerResponseTimeout);
+                var waitResponseTask = udpReceiver.WaitResponse(ip, _controllerResponseTimeout);
 
                 await sender.Send(ip, _remotePort, ControllerMessages.Echo);
                 response = await waitResponseTask;
@@ -86,7 +86,7 @@ namespace ElmeRex.Hardware
             await ProtectExchange(async () =>
             {
                 var sender = new UdpSender();
-                var waitResponseTask = udpReciever.WaitResponse(ip, _controllerResponseTimeout);
+                var waitResponseTask = udpReceiver.WaitResponse(ip, _controllerResponseTimeout);
 
                 await sender.Send(ip, _remotePort, ControllerMessages.GetNetConfig);
                 response = await waitResponseTask;

@@ -24,8 +24,8 @@ namespace ElmeRex.Hardware
         readonly int _responseTimeout;
         readonly int _remotePort;
 
-        static object recieverLock = new object();
-        static UdpReciever udpReciever;
+        static object receiverLock = new object();
+        static UdpReceiver udpReceiver;
         /// <summary>
         /// Serializes whole rounds, since buffering mode on the shared receiver is global.
         /// </summary>
@@ -35,10 +35,10 @@ namespace ElmeRex.Hardware
         {
             _responseTimeout = networkOptions.ResponseTimeout;
             _remotePort = opts.RemotePort;
-            lock (recieverLock)
+            lock (receiverLock)
             {
-                if (udpReciever == null)
-                    udpReciever = new UdpReciever(opts.LocalPort);
+                if (udpReceiver == null)
+                    udpReceiver = new UdpReceiver(opts.LocalPort);
             }
         }
 
@@ -48,7 +48,7 @@ namespace ElmeRex.Hardware
             try
             {
                 // Clears old replies before the requests go out.
-                udpReciever.StartBuffering();
+                udpReceiver.StartBuffering();
                 var sender = new UdpSender();
 
                 foreach (var ip in controllerIps)
@@ -59,7 +59,7 @@ namespace ElmeRex.Hardware
 
                 // Reading during the delay collects every datagram, so a controller may appear
                 // twice, and a non-JSON reply makes deserialization throw.
-                return udpReciever.StopBuffering()
+                return udpReceiver.StopBuffering()
                     .Select(response => new
                     {
                         Ip = response.Ip,

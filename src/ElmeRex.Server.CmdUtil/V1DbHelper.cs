@@ -103,9 +103,9 @@ namespace ElmeRex.Server.CmdUtil {
                     des.Key = System.Text.Encoding.UTF8.GetBytes(key);
                     des.IV = System.Text.Encoding.UTF8.GetBytes(iv);
 
-                    ICryptoTransform descryptor = des.CreateDecryptor(des.Key, des.IV);
+                    ICryptoTransform decryptor = des.CreateDecryptor(des.Key, des.IV);
                     using (MemoryStream ms = new MemoryStream(cryptText))
-                    using (CryptoStream decryptionStream = new CryptoStream(ms, descryptor, CryptoStreamMode.Read))
+                    using (CryptoStream decryptionStream = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                     using (StreamReader sr = new StreamReader(decryptionStream, System.Text.Encoding.UTF8))
                         result = sr.ReadToEnd();
                 }

@@ -26,7 +26,7 @@ namespace ElmeRex.Server
         private HostConfigHelper _hostExternalConfig;
 
         private IHost _host;
-        private ServerRestartReceiver _serverRestartReciever;
+        private ServerRestartReceiver _serverRestartReceiver;
         private const int restartDelayMs = 5000;
 
         public KestrelHostService(string appExternalConfigPath, string hostExternalConfigPath)
@@ -36,7 +36,7 @@ namespace ElmeRex.Server
             _appExternalConfig = new AppConfigHelper(appExternalConfigPath);
             _hostExternalConfig = new HostConfigHelper(hostExternalConfigPath);
 
-            _serverRestartReciever = ConfigureHostRestart();
+            _serverRestartReceiver = ConfigureHostRestart();
         }
 
         public bool Start()

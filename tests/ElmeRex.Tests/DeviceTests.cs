@@ -133,7 +133,7 @@ namespace ElmeRex.Tests
                 (new { Answers = true }, new[] { VideoComplexLogType.ControllerConnectionOn }),
                 (new { Temperature = 45 }, new[] { VideoComplexLogType.TemperatureRoseAboveNormal }),
                 (new { Temperature = 20 }, new[] { VideoComplexLogType.TemperatureDroppedToNormal }),
-                (new { Temperature = 0 }, new[] { VideoComplexLogType.TemperatureDroppedBellowNormal, VideoComplexLogType.HeaterIsNotNormal }),
+                (new { Temperature = 0 }, new[] { VideoComplexLogType.TemperatureDroppedBelowNormal, VideoComplexLogType.HeaterIsNotNormal }),
                 (new { Temperature = 20 }, new[] { VideoComplexLogType.TemperatureRoseToNormal, VideoComplexLogType.HeaterIsNormal }),
             };
             foreach (var (state, logs) in steps)

@@ -144,7 +144,7 @@ namespace ElmeRex.Tests
             {
                 foreach (var type in new[] { VideoComplexLogType.CameraConnectionOff, VideoComplexLogType.CameraConnectionOff,
                     VideoComplexLogType.CameraConnectionOn, VideoComplexLogType.PowerSupplyOff,
-                    VideoComplexLogType.TemperatureRoseAboveNormal, VideoComplexLogType.TemperatureDroppedBellowNormal })
+                    VideoComplexLogType.TemperatureRoseAboveNormal, VideoComplexLogType.TemperatureDroppedBelowNormal })
                     db.Add(new VideoComplexLogModel { VideoComplexId = unit, MessageId = (int)type, DateTime = DateTime.UtcNow });
                 await db.SaveChangesAsync();
             }

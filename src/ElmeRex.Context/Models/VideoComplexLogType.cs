@@ -15,7 +15,7 @@ namespace ElmeRex.Context.Models
         HeaterIsNotNormal = 8,
         TemperatureRoseAboveNormal = 9,
         TemperatureDroppedToNormal = 10,
-        TemperatureDroppedBellowNormal = 11,
+        TemperatureDroppedBelowNormal = 11,
         TemperatureRoseToNormal = 12,
         AutoReloading = 13
     }

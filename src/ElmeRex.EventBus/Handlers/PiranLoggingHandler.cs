@@ -117,7 +117,7 @@ namespace ElmeRex.EventBus.Handlers
 				WriteLog(VideoComplexLogType.TemperatureRoseToNormal, complexId);
 			} else if (!prev.IsTemperatureLessNormal &&
 					current.IsTemperatureLessNormal) {
-					WriteLog(VideoComplexLogType.TemperatureDroppedBellowNormal, complexId);
+					WriteLog(VideoComplexLogType.TemperatureDroppedBelowNormal, complexId);
 			}
 		}
 		

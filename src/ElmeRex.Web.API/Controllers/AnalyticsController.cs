@@ -61,7 +61,7 @@ namespace ElmeRex.Web.API.Controllers
                 .Where(item => item.DateTime >= startDate && item.DateTime <= endDate)
                 .Where(item => item.MessageId == (int)VideoComplexLogType.PowerSupplyOff ||
                                item.MessageId == (int)VideoComplexLogType.TemperatureRoseAboveNormal ||
-                               item.MessageId == (int)VideoComplexLogType.TemperatureDroppedBellowNormal)
+                               item.MessageId == (int)VideoComplexLogType.TemperatureDroppedBelowNormal)
                 .Where(item => item.VideoComplex.SecureObject.IsActive)
                 .Where(item => item.VideoComplex.IsActive)
                 .Where(item => secureObjectId == null || item.VideoComplex.SecureObjectId == secureObjectId)
@@ -75,7 +75,7 @@ namespace ElmeRex.Web.API.Controllers
                 {
                     Date = group.Key,
                     OverheatingCount = group.Where(item => item.LogType == VideoComplexLogType.TemperatureRoseAboveNormal).Count(),
-                    UndercoolingCount = group.Where(item => item.LogType == VideoComplexLogType.TemperatureDroppedBellowNormal).Count(),
+                    UndercoolingCount = group.Where(item => item.LogType == VideoComplexLogType.TemperatureDroppedBelowNormal).Count(),
                     PowerLossCount = group.Where(item => item.LogType == VideoComplexLogType.PowerSupplyOff).Count()
                 });
 

@@ -162,7 +162,7 @@ namespace ElmeRex.Web.API.Controllers
         /// <param name="id">Video complex id</param>
         /// <param name="model">Video complex data</param>
         [HttpPut("{id:int}")]
-        public async Task<ActionResult> UpdateVideComplex(int id, [FromBody] VideoComplexUpdateInputViewModel model)
+        public async Task<ActionResult> UpdateVideoComplex(int id, [FromBody] VideoComplexUpdateInputViewModel model)
         {
             var complex = await _context.VideoComplexes
                 .Where(item => item.IsActive && item.SecureObject.IsActive)

@@ -36,19 +36,19 @@ namespace ElmeRex.Hardware.Udp
     /// Single listener on a local UDP port. Replies go either to per-IP waiters or, in buffering
     /// mode, to a list.
     /// </summary>
-    class UdpReciever
+    class UdpReceiver
     {                
         UdpClient _udpClient;
         readonly CancellationTokenSource _cancellationTokenSource;
-        readonly ConcurrentDictionary<string, ResponseAwaiter> _reponseAwaiters;
+        readonly ConcurrentDictionary<string, ResponseAwaiter> _responseAwaiters;
         bool _isBufferingMode;
         readonly IList<UdpResponse> _responsesBuffer;
 
-        public UdpReciever(int port)
+        public UdpReceiver(int port)
         {
             _cancellationTokenSource = new CancellationTokenSource();
             _udpClient = new UdpClient(port);
-            _reponseAwaiters = new ConcurrentDictionary<string, ResponseAwaiter>();
+            _responseAwaiters = new ConcurrentDictionary<string, ResponseAwaiter>();
             _responsesBuffer = new List<UdpResponse>();
             RunListening();
         }
@@ -56,11 +56,11 @@ namespace ElmeRex.Hardware.Udp
         public async Task<UdpResponse> WaitResponse(string ip, int ms)
         {
             // At most one waiter per IP. A second caller with the same IP shares it.
-            var responseAwaiter = _reponseAwaiters.GetOrAdd(ip, new ResponseAwaiter());
+            var responseAwaiter = _responseAwaiters.GetOrAdd(ip, new ResponseAwaiter());
             // Returns after ms even when no reply came; no exception is raised on timeout.
             await Task.WhenAny(Task.Delay(ms), responseAwaiter.Awaiter);
             // Removed after a timeout too, so a late reply finds no waiter and is dropped.
-            _reponseAwaiters.TryRemove(ip, out _);
+            _responseAwaiters.TryRemove(ip, out _);
 
             if (responseAwaiter.Awaiter.IsCompleted)
             {
@@ -111,16 +111,16 @@ namespace ElmeRex.Hardware.Udp
 
                     // No token is passed, so cancelling closes the socket and ReceiveAsync then
                     // faults instead of returning.
-                    var recieveResult = await _udpClient.ReceiveAsync();
-                    if (recieveResult.Buffer == null || recieveResult.Buffer.Length == 0)
+                    var receiveResult = await _udpClient.ReceiveAsync();
+                    if (receiveResult.Buffer == null || receiveResult.Buffer.Length == 0)
                         continue;
 
                     // Trailing NUL padding is stripped; "\r\n" stays, which is why OK includes it.
-                    var message = Encoding.ASCII.GetString(recieveResult.Buffer).Trim('\0');
+                    var message = Encoding.ASCII.GetString(receiveResult.Buffer).Trim('\0');
                     if (_isBufferingMode)
-                        BufferMessage(recieveResult.RemoteEndPoint.Address.ToString(), message);
+                        BufferMessage(receiveResult.RemoteEndPoint.Address.ToString(), message);
                     else
-                        ReceiveMessage(recieveResult.RemoteEndPoint.Address.ToString(), message);
+                        ReceiveMessage(receiveResult.RemoteEndPoint.Address.ToString(), message);
                 }
 
             }, ct);
@@ -129,7 +129,7 @@ namespace ElmeRex.Hardware.Udp
         void ReceiveMessage(string ip, string message)
         {
             // Replies from IPs with no pending waiter are dropped.
-            if (_reponseAwaiters.TryGetValue(ip, out ResponseAwaiter responseAwaiter) && responseAwaiter.Awaiter.Status == TaskStatus.Created)
+            if (_responseAwaiters.TryGetValue(ip, out ResponseAwaiter responseAwaiter) && responseAwaiter.Awaiter.Status == TaskStatus.Created)
                 lock (responseAwaiter)
                 {
                     responseAwaiter.Message = message;

@@ -4,7 +4,7 @@ using ElmeRex.Context.Models;
 
 namespace ElmeRex.Context.Configurations.VideoComplexes
 {
-    public class PiranVideoComplexConfiguraion : IEntityTypeConfiguration<PiranVideoComplexModel>
+    public class PiranVideoComplexConfiguration : IEntityTypeConfiguration<PiranVideoComplexModel>
     {
         public void Configure(EntityTypeBuilder<PiranVideoComplexModel> builder)
         {
