@@ -52,7 +52,7 @@ namespace ElmeRex.Hardware
             _param.Add(param, value);
         }
 
-        private string generateParamBSP()
+        private string GenerateParamBSP()
         {
             string strRes = "";
             foreach (var item in _param)
@@ -66,10 +66,10 @@ namespace ElmeRex.Hardware
 
         public string GetParamBSP()
         {
-            return generateParamBSP();
+            return GenerateParamBSP();
         }
 
-        public string getResultURL()
+        public string GetResultURL()
         {
             return _defaultURL + URL;
         }

@@ -5,12 +5,12 @@ namespace ElmeRex.Hardware
     /// </summary>
     public class HTTPProviderBSP
     {
-        HTTPCreatorBSP hTTPCreator;
+        HTTPCreatorBSP _httpCreator;
         int _timeout;
 
         public HTTPProviderBSP(string defaultURL, string ip, int timeout)
         {
-            hTTPCreator = new HTTPCreatorBSP(defaultURL, ip);
+            _httpCreator = new HTTPCreatorBSP(defaultURL, ip);
             _timeout = timeout;
         }
 
@@ -18,11 +18,11 @@ namespace ElmeRex.Hardware
         {
             get
             {
-                return hTTPCreator.URL;
+                return _httpCreator.URL;
             }
             set
             {
-                hTTPCreator.URL = value;
+                _httpCreator.URL = value;
             }
         }
 
@@ -30,17 +30,17 @@ namespace ElmeRex.Hardware
         {
             get
             {
-                return hTTPCreator.Method;
+                return _httpCreator.Method;
             }
             set
             {
-                hTTPCreator.Method = value;
+                _httpCreator.Method = value;
             }
         }
 
         public void AddParameter(string param, string value)
         {
-            hTTPCreator.AddParameter(param, value);
+            _httpCreator.AddParameter(param, value);
         }
 
         /// <summary>
@@ -51,8 +51,8 @@ namespace ElmeRex.Hardware
         {
             // The sender does its whole exchange inside its constructor, so Response is ready when
             // this line returns.
-            var hTTPSender = new HTTPSenderBSP(hTTPCreator.getResultURL(), hTTPCreator.GetParamBSP(), hTTPCreator.Method, cameraIp, _timeout);
-            return hTTPSender.Response;
+            var httpSender = new HTTPSenderBSP(_httpCreator.GetResultURL(), _httpCreator.GetParamBSP(), _httpCreator.Method, cameraIp, _timeout);
+            return httpSender.Response;
         }
     }
 }

@@ -60,17 +60,17 @@ namespace ElmeRex.Hardware
                 // and the loop stops, so longer responses are cut off.
                 buffer = new byte[_client.ReceiveBufferSize];
 
-                using (BinaryReader read = new BinaryReader(stream, Encoding.ASCII))
+                using (BinaryReader reader = new BinaryReader(stream, Encoding.ASCII))
                 {
-                    int read_bytes;
+                    int readBytes;
                     // Reads until the peer closes or ReceiveTimeout raises IOException. With
                     // Keep-Alive the timeout path is the common end.
                     do
                     {
-                        read_bytes = read.Read(buffer, pos, buffer.Length - pos);
-                        pos += read_bytes;
+                        readBytes = reader.Read(buffer, pos, buffer.Length - pos);
+                        pos += readBytes;
                     }
-                    while (read_bytes > 0);
+                    while (readBytes > 0);
                 }
 
                 _response = Encoding.ASCII.GetString(buffer, 0, pos);
@@ -119,15 +119,15 @@ namespace ElmeRex.Hardware
                 stream.Write(sendBytes, 0, sendBytes.Length);
                 buffer = new byte[_client.ReceiveBufferSize];
 
-                using (BinaryReader read = new BinaryReader(stream, Encoding.ASCII))
+                using (BinaryReader reader = new BinaryReader(stream, Encoding.ASCII))
                 {
-                    int read_bytes;
+                    int readBytes;
                     do
                     {
-                        read_bytes = read.Read(buffer, pos, buffer.Length - pos);
-                        pos += read_bytes;
+                        readBytes = reader.Read(buffer, pos, buffer.Length - pos);
+                        pos += readBytes;
                     }
-                    while (read_bytes > 0);
+                    while (readBytes > 0);
                 }
                 _response = Encoding.ASCII.GetString(buffer, 0, pos);
             }

@@ -169,18 +169,18 @@ namespace ElmeRex.Server.CmdUtil {
 
             V1DbHelper v1 = new V1DbHelper(data);
             var secureObjs = v1.ReadSecureObjects();
-            var vCompxs = v1.ReadPiranVideoComplexes();
-            var bCompxs = v1.ReadBspVideoComplexes();
+            var piranComplexes = v1.ReadPiranVideoComplexes();
+            var bspComplexes = v1.ReadBspVideoComplexes();
 
             foreach (var secureObj in secureObjs) {
-                var relatedVCmpxs = vCompxs.Where(item => item.SecureObjectId == secureObj.Id);
-                var relatedBCmpxs = bCompxs.Where(item => item.SecureObjectId == secureObj.Id);
+                var relatedPiranComplexes = piranComplexes.Where(item => item.SecureObjectId == secureObj.Id);
+                var relatedBspComplexes = bspComplexes.Where(item => item.SecureObjectId == secureObj.Id);
                 secureObj.VideoComplexes = new List<VideoComplexModel>();
-                foreach (var v in relatedVCmpxs) {
+                foreach (var v in relatedPiranComplexes) {
                     v.Id = 0;
                     secureObj.VideoComplexes.Add(v);
                 }
-                foreach (var b in relatedBCmpxs) {
+                foreach (var b in relatedBspComplexes) {
                     b.Id = 0;
                     secureObj.VideoComplexes.Add(b);
                 }
@@ -209,8 +209,8 @@ namespace ElmeRex.Server.CmdUtil {
 
             ExecuteCmdConveyer(TranslateToCmdInstructions(CommandTypeEnum.Start));
 
-            int migratedCpxs = vCompxs.Count() + bCompxs.Count();
-            Console.WriteLine($"Мигрировано {secureObjs.Count()} объектов наблюдения и {migratedCpxs} видеокомплексов");
+            int migratedComplexes = piranComplexes.Count() + bspComplexes.Count();
+            Console.WriteLine($"Мигрировано {secureObjs.Count()} объектов наблюдения и {migratedComplexes} видеокомплексов");
         }
     }
 }

@@ -20,12 +20,12 @@ namespace ElmeRex.EventBus.Handlers
 
 		public PiranUpdateActualStateHandler(
 			ElmeRexContext context,
-			IPiranStateStore bspStateStore,
+			IPiranStateStore piranStateStore,
 			IEventPublisher eventBus,
 			EventHandlerOptions opts)
 		{
 			_context = context;
-			_piranStateStore = bspStateStore;
+			_piranStateStore = piranStateStore;
 			_eventBus = eventBus;
 			_opts = opts;
 			_stateMerger = new PiranComplexStateMerging();
