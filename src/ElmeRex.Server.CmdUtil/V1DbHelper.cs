@@ -48,7 +48,7 @@ namespace ElmeRex.Server.CmdUtil {
                     IsActive = true,
                     Name = pts[1],
                     SecureObjectId = Convert.ToInt32(pts[4]),
-                    VideoComplexTypeId = 1
+                    VideoComplexTypeId = (int)VideoComplexTypeEnum.Piran
                 });
             }
 
@@ -68,7 +68,7 @@ namespace ElmeRex.Server.CmdUtil {
                     IsActive = true,
                     Name = pts[1],
                     SecureObjectId = Convert.ToInt32(pts[3]),
-                    VideoComplexTypeId = 2
+                    VideoComplexTypeId = (int)VideoComplexTypeEnum.Bsp
                 });
             }
 

@@ -7,7 +7,7 @@ namespace ElmeRex.Context.Models
         {
             // Fixes the type link to id 2, which must match the VideoComplexTypes row for Bsp
             // sets.
-            VideoComplexTypeId = 2;
+            VideoComplexTypeId = (int)VideoComplexTypeEnum.Bsp;
         }
     }
 
@@ -17,7 +17,7 @@ namespace ElmeRex.Context.Models
         {
             // Fixes the type link to id 1, which must match the VideoComplexTypes row for Piran
             // sets.
-            VideoComplexTypeId = 1;
+            VideoComplexTypeId = (int)VideoComplexTypeEnum.Piran;
         }
         public string ControllerIp { get; set; }
         public string ControllerGateway { get; set; }

@@ -16,19 +16,19 @@ namespace ElmeRex.Context.Configurations.VideoComplexLogs
             // row needs a migration and a matching enum change, or existing logs will show the
             // wrong text.
             builder.HasData(
-                new VideoComplexLogMessageModel { Id = 1, Message = "Восстановилось питание видеокомплекса" },
-                new VideoComplexLogMessageModel { Id = 2, Message = "Пропало питание видеокомплекса" },
-                new VideoComplexLogMessageModel { Id = 3, Message = "Восстановилось соединение с контроллером" },
-                new VideoComplexLogMessageModel { Id = 4, Message = "Пропало соединение с контроллером" },
-                new VideoComplexLogMessageModel { Id = 5, Message = "Восстановилось соединение с камерой" },
-                new VideoComplexLogMessageModel { Id = 6, Message = "Пропало соединение с камерой" },
-                new VideoComplexLogMessageModel { Id = 7, Message = "Обогрев работает исправно" },
-                new VideoComplexLogMessageModel { Id = 8, Message = "Обогрев работает неисправно" },
-                new VideoComplexLogMessageModel { Id = 9, Message = "Температура поднялась выше нормы" },
-                new VideoComplexLogMessageModel { Id = 10, Message = "Температура в норме" },
-                new VideoComplexLogMessageModel { Id = 11, Message = "Температура упала ниже нормы" },
-                new VideoComplexLogMessageModel { Id = 12, Message = "Температура в норме" },
-                new VideoComplexLogMessageModel { Id = 13, Message = "Автоматическая попытка перезагрузки камеры" }
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.PowerSupplyOn, Message = "Восстановилось питание видеокомплекса" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.PowerSupplyOff, Message = "Пропало питание видеокомплекса" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.ControllerConnectionOn, Message = "Восстановилось соединение с контроллером" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.ControllerConnectionOff, Message = "Пропало соединение с контроллером" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.CameraConnectionOn, Message = "Восстановилось соединение с камерой" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.CameraConnectionOff, Message = "Пропало соединение с камерой" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.HeaterIsNormal, Message = "Обогрев работает исправно" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.HeaterIsNotNormal, Message = "Обогрев работает неисправно" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.TemperatureRoseAboveNormal, Message = "Температура поднялась выше нормы" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.TemperatureDroppedToNormal, Message = "Температура в норме" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.TemperatureDroppedBelowNormal, Message = "Температура упала ниже нормы" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.TemperatureRoseToNormal, Message = "Температура в норме" },
+                new VideoComplexLogMessageModel { Id = (int)VideoComplexLogType.AutoReloading, Message = "Автоматическая попытка перезагрузки камеры" }
             );
         }
     }

@@ -13,8 +13,8 @@ namespace ElmeRex.Context.Configurations.VideoComplexes
             builder.HasKey(item => item.Id);
 
             // Ids must match VideoComplexTypeEnum: 1 Piran, 2 Bsp.
-            builder.HasData(new VideoComplexTypeModel { Id = 1, Name = "УСВК-0-220" },
-                new VideoComplexTypeModel { Id = 2, Name = "УПВК-0-220" });            
+            builder.HasData(new VideoComplexTypeModel { Id = (int)VideoComplexTypeEnum.Piran, Name = "УСВК-0-220" },
+                new VideoComplexTypeModel { Id = (int)VideoComplexTypeEnum.Bsp, Name = "УПВК-0-220" });            
         }
     }
 }

@@ -100,7 +100,7 @@ namespace ElmeRex.EventBus.Handlers.StatesUpdated
                 await _complexDriver.ReloadCameraAsync(ip);
             }
             // One log row per complex, even when its controller was shared.
-            var restartLogs = controllerIpsByComplexId.Select(item => new VideoComplexLogModel { VideoComplexId = item.Id, DateTime = DateTime.UtcNow, MessageId = 13 });
+            var restartLogs = controllerIpsByComplexId.Select(item => new VideoComplexLogModel { VideoComplexId = item.Id, DateTime = DateTime.UtcNow, MessageId = (int)VideoComplexLogType.AutoReloading });
             await _context.AddRangeAsync(restartLogs);
             await _context.SaveChangesAsync();
             lock (_contendersLock)
