@@ -52,14 +52,12 @@ namespace AspNet.Helpers
       JwtSecurityTokenHandler tokenHandler = new JwtSecurityTokenHandler( );
 
       // Identifier echoes the input so callers need not decode the token to learn whose it is.
-      var authToken = new AuthToken(  )
+      return new AuthToken(  )
                       {
                         AccessToken = tokenHandler.WriteToken( tokenHandler.CreateToken( tokenDescriptor ) ),
                         ExpirationDate = tokenExpirationTime,
                         Identifier  = nameIdentifier
                       } ;
-
-      return authToken;
     }
 
     private byte[] GetSecretKey( )

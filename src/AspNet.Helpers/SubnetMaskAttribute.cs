@@ -8,9 +8,8 @@ namespace AspNet.Helpers
     public override bool IsValid( object value )
     {
       // Only string values are checked; null and any other type fail validation.
-      if( value is string )
+      if( value is string subnetMask )
       {
-        var subnetMask = value as string;
         return( new NetValidator( ).ValidateIPv4SubnetMaskFormat( subnetMask ) );
       }
       else

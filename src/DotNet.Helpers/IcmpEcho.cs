@@ -34,8 +34,7 @@ namespace DotNet.Helpers
         public bool Send(string ip, int timeout)
         {
             // Throws on text that is not an address rather than returning false.
-            IPAddress ipA = IPAddress.Parse(ip);
-            return Send(ipA, timeout);
+            return Send(IPAddress.Parse(ip), timeout);
         }
 
         /// <summary>

@@ -95,7 +95,6 @@ namespace ElmeRex.BackgroundServices
 
                 var lastState = lastLoopStates
                     .SingleOrDefault(item => item.ComplexId == complex.Id);
-                var lastExist = lastState != null;
 
                 var state = new BspComplexStateModel
                 {
@@ -111,7 +110,7 @@ namespace ElmeRex.BackgroundServices
                 {
                     state.CameraMode = (BSPCameraMode)cameraState.CameraMode;
                 }
-                else if(lastExist)
+                else if(lastState != null)
                 {
                     state.CameraMode = lastState.CameraMode;
                 }

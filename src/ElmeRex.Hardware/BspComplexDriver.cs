@@ -19,7 +19,7 @@ namespace ElmeRex.Hardware
 
         public bool ReloadCamera(string cameraIP)
         {
-            var sender = new HTTPProviderBSP("http://", cameraIP.ToString(), _responseTimeout)
+            var sender = new HTTPProviderBSP("http://", cameraIP, _responseTimeout)
             {
                 URL = "cgi-bin/senddata.cgi?",
                 Method = "GET"
@@ -50,7 +50,7 @@ namespace ElmeRex.Hardware
 
         public bool ActivateScreenWiper(string cameraIP)
         {
-            var sender = new HTTPProviderBSP("http://", cameraIP.ToString(), _responseTimeout)
+            var sender = new HTTPProviderBSP("http://", cameraIP, _responseTimeout)
             {
                 URL = "cgi-bin/senddata.cgi?",
                 Method = "GET"
@@ -78,7 +78,7 @@ namespace ElmeRex.Hardware
 
         public bool SwitchLight(string cameraIP, bool light)
         {
-            var sender = new HTTPProviderBSP("http://", cameraIP.ToString(), _responseTimeout);
+            var sender = new HTTPProviderBSP("http://", cameraIP, _responseTimeout);
             sender.URL = "cgi-bin/senddata.cgi?";
             sender.Method = "GET";
             sender.AddParameter("cmd", "ptz");

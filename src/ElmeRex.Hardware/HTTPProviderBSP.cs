@@ -51,8 +51,7 @@ namespace ElmeRex.Hardware
         {
             // The sender does its whole exchange inside its constructor, so Response is ready when
             // this line returns.
-            var httpSender = new HTTPSenderBSP(_httpCreator.GetResultURL(), _httpCreator.GetParamBSP(), _httpCreator.Method, cameraIp, _timeout);
-            return httpSender.Response;
+            return new HTTPSenderBSP(_httpCreator.GetResultURL(), _httpCreator.GetParamBSP(), _httpCreator.Method, cameraIp, _timeout).Response;
         }
     }
 }

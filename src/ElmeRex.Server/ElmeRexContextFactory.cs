@@ -15,7 +15,7 @@ namespace ElmeRex.Server
             var optionsBuilder = new DbContextOptionsBuilder<ElmeRexContext>();
             // Relative path, so the database file resolves against the tooling's working
             // directory.
-            optionsBuilder.UseSqlite($"Data Source=database.db");
+            optionsBuilder.UseSqlite("Data Source=database.db");
             return new ElmeRexContext(optionsBuilder.Options);
         }
     }

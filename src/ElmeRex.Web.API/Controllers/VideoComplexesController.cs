@@ -28,7 +28,7 @@ namespace ElmeRex.Web.API.Controllers
         private readonly IBspStateStore _bspStateStore;
 
         public VideoComplexesController(
-            Microsoft.Extensions.Logging.ILogger<VideoComplexesController> logger, ElmeRexContext context, AutoMapper.IMapper mapper,
+            ILogger<VideoComplexesController> logger, ElmeRexContext context, AutoMapper.IMapper mapper,
             IPiranComplexDriver piranDriver, IBspComplexDriver bspDriver, IEventPublisher eventBus, IBspStateStore bspStateStore)
             : base(logger, context, mapper)
         {
@@ -81,19 +81,17 @@ namespace ElmeRex.Web.API.Controllers
             VideoComplexOutputModel result = null;
             if (complex.TypeEnum == VideoComplexTypeEnum.Piran)
             {
-                var piranComplex = await _mapper.ProjectTo<VideoComplexOutputModel>(_context.PiranVideoComplexes
+                result = await _mapper.ProjectTo<VideoComplexOutputModel>(_context.PiranVideoComplexes
                     .AsNoTracking()
                     .Where(item => item.Id == id))
                     .SingleAsync();
-                result = piranComplex;
             }
             else
             {
-                var bspComplex = await _mapper.ProjectTo<VideoComplexOutputModel>(_context.BspVideoComplexes
+                result = await _mapper.ProjectTo<VideoComplexOutputModel>(_context.BspVideoComplexes
                     .AsNoTracking()
                     .Where(item => item.Id == id))
                     .SingleAsync();
-                result = bspComplex;
             }
 
             return Ok(result);
@@ -283,13 +281,11 @@ namespace ElmeRex.Web.API.Controllers
                     .Where(item => item.Id == id)
                     .Select(item => item.ControllerIp)
                     .SingleAsync();
-                var result = await _piranDriver.ReloadCameraAsync(ip);
-                success = result;
+                success = await _piranDriver.ReloadCameraAsync(ip);
             }
             else if (complex.TypeEnum == VideoComplexTypeEnum.Bsp)
             {
-                var result = await _bspDriver.ReloadCameraAsync(complex.CameraIp);
-                success = result;
+                success = await _bspDriver.ReloadCameraAsync(complex.CameraIp);
             }
 
             if (!success)

@@ -11,7 +11,7 @@ namespace ElmeRex.Web.API.MappingProfiles
     {
         public VideoComplexStateMappingProfile()
         {
-            CreateMap<ElmeRex.Context.Models.PiranComplexStateModel, VideoComplexStateOutputModel>()
+            CreateMap<PiranComplexStateModel, VideoComplexStateOutputModel>()
                 .ForMember(d => d.VideoComplexId, opt => opt.MapFrom(s => s.ComplexId))
                 .ForMember(d => d.VideoComplex, opt => opt.MapFrom(s => s.Complex))
                 .ForMember(d => d.ControllerConnection, opt => opt.MapFrom(s => s.IsControllerResponded))
@@ -25,7 +25,7 @@ namespace ElmeRex.Web.API.MappingProfiles
                 .ForMember(d => d.CameraMode, opt => opt.Ignore());
             // Bsp status reports only camera ping; controller, climate and power fields are
             // ignored and keep their defaults.
-            CreateMap<ElmeRex.Context.Models.BspComplexStateModel, VideoComplexStateOutputModel>()
+            CreateMap<BspComplexStateModel, VideoComplexStateOutputModel>()
                 .ForMember(d => d.VideoComplexId, opt => opt.MapFrom(s => s.ComplexId))
                 .ForMember(d => d.VideoComplex, opt => opt.MapFrom(s => s.Complex))
                 .ForMember(d => d.CameraConnection, opt => opt.MapFrom(s => s.IsCameraPingSuccess))

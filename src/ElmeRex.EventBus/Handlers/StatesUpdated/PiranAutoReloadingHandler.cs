@@ -80,7 +80,7 @@ namespace ElmeRex.EventBus.Handlers.StatesUpdated
         private async Task HandleContenders()
         {
             var now = DateTime.UtcNow;
-            IEnumerable<RestartContender> toUpdateStatuses = new List<RestartContender>();
+            IEnumerable<RestartContender> toUpdateStatuses;
             lock (_contendersLock)
             {
                 // Example: a timeout of 5 with a first bad ping at 10:00 qualifies from 10:05 on.
