@@ -6,7 +6,7 @@ using ElmeRex.Context.Models;
 namespace ElmeRex.Web.API.Input.Models
 {
     /// <summary>
-    /// New camera unit; a controller address is needed only for the Ethernet controller type.
+    /// New camera unit; a controller address is needed only for the Piran type.
     /// </summary>
     public class VideoComplexCreateInputModel : IValidatableObject
     {      
@@ -23,7 +23,7 @@ namespace ElmeRex.Web.API.Input.Models
         public string CameraIp { get; set; }
 
         /// <summary>
-        /// Optional here; Validate requires it for the Ethernet controller type.
+        /// Optional here; Validate requires it for the Piran type.
         /// </summary>
         public string ControllerIp { get; set; }
 

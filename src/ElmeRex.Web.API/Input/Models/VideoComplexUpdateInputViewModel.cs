@@ -18,7 +18,7 @@ namespace ElmeRex.Web.API.Input.Models
         public string CameraIp { get; set; }
 
         /// <summary>
-        /// Needed only for the Ethernet controller type, checked in Validate.
+        /// Needed only for the Piran type, checked in Validate.
         /// </summary>
         public string ControllerIp { get; set; }
 
